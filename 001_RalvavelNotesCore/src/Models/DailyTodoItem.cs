@@ -18,6 +18,7 @@ public sealed class DailyTodoItem
     public DateTimeOffset? LastCompletedUtc { get; set; }
     public DateTimeOffset? CompletedUtc { get; set; }
     public DateTimeOffset? DeletedUtc { get; set; }
+    public bool IsCompleted => CompletedUtc is not null;
 
     /// <summary>
     /// Any value not listed, including OneTime, falls through to "One time".

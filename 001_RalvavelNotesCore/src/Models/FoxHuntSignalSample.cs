@@ -13,4 +13,5 @@ public sealed class FoxHuntSignalSample
     public int? SignalStrengthPercent { get; init; }
     public double Latitude { get; init; }
     public double Longitude { get; init; }
+    public string? Direction { get; init; }
 }

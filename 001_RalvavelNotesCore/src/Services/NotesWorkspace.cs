@@ -454,8 +454,8 @@ public sealed class NotesWorkspace
                     SourceKind = target.SourceKind,
                     DisplayName = target.DisplayName,
                     HardwareAddress = target.HardwareAddress,
-                    Ssid = target.SourceKind == FoxHuntTargetSourceKind.Wifi ? target.DisplayName : string.Empty,
-                    Bssid = target.SourceKind == FoxHuntTargetSourceKind.Wifi ? target.HardwareAddress : string.Empty,
+                    Ssid = target.SourceKind == FoxHuntSourceKind.Wifi ? target.DisplayName : string.Empty,
+                    Bssid = target.SourceKind == FoxHuntSourceKind.Wifi ? target.HardwareAddress : string.Empty,
                     FirstSeenUtc = scanTime,
                     LastSeenUtc = scanTime
                 };
@@ -472,18 +472,18 @@ public sealed class NotesWorkspace
             existingAccessPoint.HardwareAddress = string.IsNullOrWhiteSpace(target.HardwareAddress)
                 ? existingAccessPoint.HardwareAddress
                 : target.HardwareAddress;
-            existingAccessPoint.Ssid = target.SourceKind == FoxHuntTargetSourceKind.Wifi && !string.IsNullOrWhiteSpace(target.DisplayName)
+            existingAccessPoint.Ssid = target.SourceKind == FoxHuntSourceKind.Wifi && !string.IsNullOrWhiteSpace(target.DisplayName)
                 ? target.DisplayName
                 : existingAccessPoint.Ssid;
-            existingAccessPoint.Bssid = target.SourceKind == FoxHuntTargetSourceKind.Wifi && !string.IsNullOrWhiteSpace(target.HardwareAddress)
+            existingAccessPoint.Bssid = target.SourceKind == FoxHuntSourceKind.Wifi && !string.IsNullOrWhiteSpace(target.HardwareAddress)
                 ? target.HardwareAddress
                 : existingAccessPoint.Bssid;
             // Channel and security are parsed only from Wi-Fi details. For other source kinds the
             // stored values are kept.
-            existingAccessPoint.Channel = target.SourceKind == FoxHuntTargetSourceKind.Wifi && TryReadWifiDetail(target.Details, "Channel ", out var channel)
+            existingAccessPoint.Channel = target.SourceKind == FoxHuntSourceKind.Wifi && TryReadWifiDetail(target.Details, "Channel ", out var channel)
                 ? channel
                 : existingAccessPoint.Channel;
-            existingAccessPoint.Security = target.SourceKind == FoxHuntTargetSourceKind.Wifi
+            existingAccessPoint.Security = target.SourceKind == FoxHuntSourceKind.Wifi
                 ? ReadWifiSecurity(target.Details, existingAccessPoint.Security)
                 : existingAccessPoint.Security;
             existingAccessPoint.Details = string.IsNullOrWhiteSpace(target.Details)
