@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
@@ -126,13 +127,13 @@ public sealed class AwsProfileService
         // Both timestamps come from one clock read, so the date in the scope matches x-amz-date
         // even when the call runs at midnight UTC.
         var now = DateTimeOffset.UtcNow;
-        var amzDate = now.ToString("yyyyMMdd'T'HHmmss'Z'");
-        var dateStamp = now.ToString("yyyyMMdd");
+        var amzDate = now.ToString("yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture);
+        var dateStamp = now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
 
         // Canonical headers must be lowercase names sorted by name, each ending in a newline. The
         // security token sorts after x-amz-date, so appending it last keeps the order.
         var canonicalHeadersBuilder = new StringBuilder();
-        canonicalHeadersBuilder.Append("host:").Append(endpoint.Host).Append('\n');
+        canonicalHeadersBuilder.Append("host:").Append(endpoint.Authority).Append('\n');
         canonicalHeadersBuilder.Append("x-amz-date:").Append(amzDate).Append('\n');
         var signedHeaders = "host;x-amz-date";
 
@@ -440,12 +441,27 @@ public sealed class AwsProfileService
     /// </summary>
     private static Uri BuildStsEndpoint(string region)
     {
+        if (GetEndpointOverride() is { } overrideEndpoint)
+        {
+            return overrideEndpoint;
+        }
+
         var normalizedRegion = region.Trim();
         var host = normalizedRegion.StartsWith("cn-", StringComparison.OrdinalIgnoreCase)
             ? $"sts.{normalizedRegion}.amazonaws.com.cn"
             : $"sts.{normalizedRegion}.amazonaws.com";
 
         return new Uri($"https://{host}/");
+    }
+
+    /// <summary>
+    /// The standard AWS_ENDPOINT_URL setting sends every call to that address (for example a local
+    /// emulator). The signature still uses the real service name and region.
+    /// </summary>
+    private static Uri? GetEndpointOverride()
+    {
+        var endpointUrl = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL");
+        return string.IsNullOrWhiteSpace(endpointUrl) ? null : new Uri(endpointUrl.Trim());
     }
 
     /// <summary>
@@ -689,21 +705,24 @@ public sealed class AwsProfileService
     {
         var endpoint = BuildAwsJsonEndpoint(service, region);
         var now = DateTimeOffset.UtcNow;
-        var amzDate = now.ToString("yyyyMMdd'T'HHmmss'Z'");
-        var dateStamp = now.ToString("yyyyMMdd");
+        var amzDate = now.ToString("yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture);
+        var dateStamp = now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
 
         var canonicalHeadersBuilder = new StringBuilder();
         canonicalHeadersBuilder.Append("content-type:").Append("application/x-amz-json-1.1").Append('\n');
-        canonicalHeadersBuilder.Append("host:").Append(endpoint.Host).Append('\n');
+        canonicalHeadersBuilder.Append("host:").Append(endpoint.Authority).Append('\n');
         canonicalHeadersBuilder.Append("x-amz-date:").Append(amzDate).Append('\n');
-        canonicalHeadersBuilder.Append("x-amz-target:").Append(target).Append('\n');
-        var signedHeaders = "content-type;host;x-amz-date;x-amz-target";
+        var signedHeaders = "content-type;host;x-amz-date";
 
+        // The security token sorts before x-amz-target, so it goes in between.
         if (!string.IsNullOrWhiteSpace(profile.SessionToken))
         {
             canonicalHeadersBuilder.Append("x-amz-security-token:").Append(profile.SessionToken).Append('\n');
             signedHeaders += ";x-amz-security-token";
         }
+
+        canonicalHeadersBuilder.Append("x-amz-target:").Append(target).Append('\n');
+        signedHeaders += ";x-amz-target";
 
         var payloadHash = HashHex(payload);
         // There is no query string, so the third line is empty. The body that is hashed is the
@@ -728,9 +747,9 @@ public sealed class AwsProfileService
         var authorizationHeader = $"AWS4-HMAC-SHA256 Credential={profile.AccessKeyId}/{credentialScope}, SignedHeaders={signedHeaders}, Signature={signature}";
 
         using var request = new HttpRequestMessage(HttpMethod.Post, endpoint);
-        // The content type must be exactly the signed value "application/x-amz-json-1.1". That is
-        // why it is passed directly to StringContent.
-        request.Content = new StringContent(payload, Encoding.UTF8, "application/x-amz-json-1.1");
+        // The content type must be exactly the signed value "application/x-amz-json-1.1". The
+        // string overload of StringContent appends "; charset=utf-8", so a header value is passed.
+        request.Content = new StringContent(payload, Encoding.UTF8, new MediaTypeHeaderValue("application/x-amz-json-1.1"));
         request.Headers.TryAddWithoutValidation("x-amz-date", amzDate);
         request.Headers.TryAddWithoutValidation("x-amz-target", target);
         request.Headers.TryAddWithoutValidation("Authorization", authorizationHeader);
@@ -787,6 +806,11 @@ public sealed class AwsProfileService
 
     private static Uri BuildAwsJsonEndpoint(string service, string region)
     {
+        if (GetEndpointOverride() is { } overrideEndpoint)
+        {
+            return overrideEndpoint;
+        }
+
         var normalizedRegion = region.Trim();
         var host = normalizedRegion.StartsWith("cn-", StringComparison.OrdinalIgnoreCase)
             ? $"{service}.{normalizedRegion}.amazonaws.com.cn"

@@ -7,6 +7,8 @@ using System.Text;
 
 namespace Ralvavel.Notes.Core.Services;
 
+using Note = Ralvavel.Notes.Core.Models.Note;
+
 public sealed class NotesWorkspace
 {
     private readonly LocalNoteStore _store;

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using Avalonia.Controls.ApplicationLifetimes;
-using Ralvavel.Notes.Core.Configuration;
 using Ralvavel.Notes.Core.Models;
 using Ralvavel.Notes.Core.Services;
 using Avalonia.Threading;
@@ -14,24 +13,7 @@ public sealed partial class MainViewModel : ObservableObject
 
     private bool _isAudioHearingRangesWindowOpen;
 
-    private string _microphoneAudioStatus = "Ready to record audio from the microphone.";
 
-    private string _systemAudioStatus = "Ready to capture desktop or app audio where supported.";
-    private string _activeNoiseCancellationStatus = "Microphone noise cancellation is off.";
-    private string _toneGeneratorFrequency = "440";
-    private string _selectedToneGeneratorWaveform = "Sine";
-    private string _selectedToneGeneratorPreset = "Custom";
-    private string _toneGeneratorStatus = "Ready to generate a tone.";
-    private string _textToSpeechInput = string.Empty;
-    private string _textToSpeechStatus = "Ready to speak text.";
-    private string _speechToTextTranscript = string.Empty;
-    private string _speechToTextStatus = "Ready to listen for speech.";
-    private string _morseCodeInput = string.Empty;
-    private string _morseCodeEncodedText = string.Empty;
-    private string _morseCodeDecodedText = string.Empty;
-    private string _morseCodeStatus = "Ready to encode or decode Morse code.";
-    private string? _lastMicrophoneRecordingPath;
-    private string? _lastSystemAudioRecordingPath;
     private bool _isMicrophoneAudioRecording;
     private bool _isSystemAudioRecording;
     private bool _isActiveNoiseCancellationRunning;
@@ -228,9 +210,7 @@ public sealed partial class MainViewModel : ObservableObject
         IsAudioToolsWindowOpen = false;
     }
 
-    private string _awsSecretsStatus = "Select one or more AWS profiles and regions to browse accessible secrets.";
 
-    private string _awsSecretsOutput = "Secrets browse results will appear here.";
 
     private bool _isAwsSecretsBrowserRunning;
 
@@ -502,29 +482,17 @@ public sealed partial class MainViewModel : ObservableObject
 
     private CameraDeviceInfo? _selectedCameraDevice;
 
-    private string _cameraResolution = "Auto (4096)";
 
-    private string _cameraExposure = "Auto";
 
-    private string _cameraWhiteBalance = "Auto";
 
-    private string _cameraZoom = "1x";
 
-    private string _cameraStatus = "Ready to detect cameras.";
 
-    private string? _cameraPreviewImagePath;
 
-    private string? _lastCapturedPhotoPath;
 
-    private string _videoResolution = "1080p (1920x1080)";
 
-    private string _videoZoom = "1x";
 
-    private string _videoStatus = "Ready to record video.";
 
-    private string? _videoPreviewImagePath;
 
-    private string? _lastRecordedVideoPath;
 
     private bool _isVideoRecording;
 
@@ -770,23 +738,16 @@ public sealed partial class MainViewModel : ObservableObject
         };
     }
 
-    private string _connectivityMonitorTarget = string.Empty;
 
     /// <summary>
     /// The interval is kept as text as entered. Its value does not affect whether the monitor can
     /// start.
     /// </summary>
-    private string _connectivityMonitorIntervalSeconds = "30";
 
-    private string _connectivityMonitorOutputFilePath = string.Empty;
 
-    private bool _connectivityMonitorRecordSuccess = true;
 
-    private bool _connectivityMonitorRecordFailures = true;
 
-    private string _connectivityMonitorStatus = "Enter an IP address or hostname to monitor.";
 
-    private string _connectivityMonitorLastResult = string.Empty;
 
     private CancellationTokenSource? _connectivityMonitorCancellationSource;
 

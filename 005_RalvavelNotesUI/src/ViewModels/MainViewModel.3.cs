@@ -18,7 +18,7 @@ public sealed partial class MainViewModel : ObservableObject
     private readonly SemaphoreSlim _syncSemaphore = new(1, 1);
     private string _selectedTitle = string.Empty;
     private string _selectedContent = string.Empty;
-    private SyncMethod _selectedSyncMethod = SyncMethod.Email;
+    private SyncMethod _selectedSyncMethod = SyncMethod.LocalFolder;
     private string _syncTarget = string.Empty;
     private string _syncApiKey = string.Empty;
     private string _deviceName = string.Empty;
@@ -67,7 +67,7 @@ public sealed partial class MainViewModel : ObservableObject
     private bool _foxHuntIncludeWifi = true;
     private bool _foxHuntIncludeBluetooth = true;
     private string _foxHuntLocationInput = string.Empty;
-    private GeoCoordinateFormat _selectedFoxHuntLocationFormat = GeoCoordinateFormat.Decimal;
+    private GeoCoordinateFormat _selectedFoxHuntLocationFormat = GeoCoordinateFormat.DecimalDegrees;
     private string _foxHuntStatus = "Choose Wi-Fi and/or Bluetooth, then scan for targets.";
     private string _foxHuntGpsStatus = "Device GPS is not available in this app host yet. Enter coordinates manually or reuse Geo Tools Location A.";
     private string _foxHuntEstimateSummary = "Take readings from different spots to build a rough estimate.";
@@ -108,7 +108,7 @@ public sealed partial class MainViewModel : ObservableObject
     private string _networkChatComposeText = string.Empty;
     private string _networkChatStatus = "Choose a chat mode, configure the endpoint fields, and activate the session.";
     private readonly PortScannerService _portScanner = new();
-    private PortScanType _selectedPortScanType = PortScanType.Tcp;
+    private PortScanType _selectedPortScanType = PortScanType.PopularPorts;
     private string _portScanTargetInput = string.Empty;
     private string _portScanStartPort = "1";
     private string _portScanEndPort = "1024";
@@ -148,6 +148,35 @@ public sealed partial class MainViewModel : ObservableObject
     private bool _connectivityMonitorRecordFailures = true;
     private string _connectivityMonitorStatus = "Enter a host or IP, pick an output file, and start monitoring.";
     private string _connectivityMonitorLastResult = "No connectivity checks have run yet.";
+    private readonly NotesWorkspace _workspace;
+    private bool _hasLoaded;
+    private Note? _selectedNote;
+    private CancellationTokenSource? _autoSyncCancellationSource;
+    private Task? _autoSyncTask;
+    private bool _isNetworkToolRunning;
+    private bool _isAwsToolRunning;
+    private AwsProfileRecord? _selectedAwsProfile;
+    private StandupEntry? _selectedStandupEntry;
+    private DailyTodoItem? _selectedDailyTodoItem;
+    private bool _isFileMonitorActive;
+    private FileBrowserLocationDisplayItem? _selectedFileBrowserLocation;
+    private FileBrowserEntryDisplayItem? _selectedFileBrowserEntry;
+    private bool _isNotesWindowOpen;
+    private bool _isSharedFilesWindowOpen;
+    private bool _isSettingsWindowOpen;
+    private bool _isSyncedDevicesWindowOpen;
+    private bool _isNetworkToolsWindowOpen;
+    private bool _isImageToolsWindowOpen;
+    private bool _isTextToolsWindowOpen;
+    private bool _isEncodingToolsWindowOpen;
+    private bool _isGeoToolsWindowOpen;
+    private bool _isAwsToolsWindowOpen;
+    private bool _isFileToolsWindowOpen;
+    private bool _isDailyToolsWindowOpen;
+    private bool _isMathToolsWindowOpen;
+    private bool _isAnagramWindowOpen;
+    private bool _isScrabbleWindowOpen;
+    private bool _isQaToolsWindowOpen;
 
     public ObservableCollection<Note> Notes { get; } = [];
 
@@ -234,13 +263,11 @@ public sealed partial class MainViewModel : ObservableObject
     public IReadOnlyList<PortScanType> AvailablePortScanTypes { get; } = Enum.GetValues<PortScanType>();
 
     /// <summary>
-    /// File tools are set up in the constructor, so their collections are ready before the view
-    /// binds to them.
+    /// Wires both BLE and P2P to the shared no-op instances, for hosts without real BLE or P2P.
     /// </summary>
     public MainViewModel(NotesWorkspace workspace)
+        : this(workspace, NoopBleSignalService.Shared, NoopP2PConnectionService.Shared)
     {
-        _workspace = workspace;
-        InitializeFileTools();
     }
 
     public Note? SelectedNote
@@ -307,10 +334,10 @@ public sealed partial class MainViewModel : ObservableObject
     }
 
     /// <summary>
-    /// The API key field is shown only for SecureRpc. The selected method's setter raises the
+    /// The API key field is shown only for the Ralvavel Utilities site. The selected method's setter raises the
     /// change notice for this property.
     /// </summary>
-    public bool IsSyncApiKeyVisible => SelectedSyncMethod == SyncMethod.SecureRpc;
+    public bool IsSyncApiKeyVisible => SelectedSyncMethod == SyncMethod.RalvavelUtilitiesSite;
 
     public string DeviceName
     {

@@ -219,8 +219,8 @@ public sealed partial class MainViewModel : ObservableObject
     /// </summary>
     public string SyncTargetPlaceholder => SelectedSyncMethod switch
     {
-        SyncMethod.SharedFolder => "Sync root or network share (for example \\\\fileserver.example\\shared\\RalvavelUtilities)",
-        SyncMethod.Website => "Website URL (for example https://utilities.example)",
+        SyncMethod.LocalFolder => "Sync root or network share (for example \\\\fileserver.example\\shared\\RalvavelUtilities)",
+        SyncMethod.RalvavelUtilitiesSite => "Website URL (for example https://utilities.example)",
         SyncMethod.Sftp => "SFTP host name",
         _ => "Sync target"
     };
@@ -695,11 +695,11 @@ public sealed partial class MainViewModel : ObservableObject
 
         // Surface the concrete folder in the status line when this device
         // is syncing via a shared folder.
-        Status = SelectedSyncMethod == SyncMethod.SharedFolder
+        Status = SelectedSyncMethod == SyncMethod.LocalFolder
                  && !string.IsNullOrWhiteSpace(_workspace.State.Sync.LocalFolderPath)
             ? $"Syncing to {_workspace.State.Sync.LocalFolderPath}..."
             : $"Syncing via {SelectedSyncMethod}...";
-        await SyncCoreAsync(isNetworkSilent: false, CancellationToken.None);
+        await SyncCoreAsync(isAutomatic: false, CancellationToken.None);
     }
 
     /// <summary>
@@ -942,8 +942,8 @@ public sealed partial class MainViewModel : ObservableObject
             // one, so syncs never pile up.
             while (await timer.WaitForNextTickAsync(cancellationToken))
             {
-                // Timer syncs pass isNetworkSilent: true. Manual SyncAsync passes false.
-                await SyncCoreAsync(isNetworkSilent: true, cancellationToken);
+                // Timer syncs pass isAutomatic: true. Manual SyncAsync passes false.
+                await SyncCoreAsync(isAutomatic: true, cancellationToken);
             }
         }
         catch (OperationCanceledException)

@@ -304,7 +304,7 @@ public sealed partial class MainViewModel
         SelectedDailyTodoItem = null;
         TodoTitle = string.Empty;
         TodoDetails = string.Empty;
-        SelectedDailyTodoRecurrence = DailyTodoRecurrence.None;
+        SelectedDailyTodoRecurrence = DailyTodoRecurrence.OneTime;
         DailyToolsStatus = "Started a new to-do draft.";
         Status = DailyToolsStatus;
     }
@@ -429,7 +429,7 @@ public sealed partial class MainViewModel
         {
             TodoTitle = string.Empty;
             TodoDetails = string.Empty;
-            SelectedDailyTodoRecurrence = DailyTodoRecurrence.None;
+            SelectedDailyTodoRecurrence = DailyTodoRecurrence.OneTime;
             return;
         }
 

@@ -4,6 +4,8 @@ namespace Ralvavel.Notes.UI.ViewModels;
 
 public sealed partial class MainViewModel
 {
+    private string _currentFileBrowserFolder = string.Empty;
+
     public bool IsFileToolsWindowOpen
     {
         get => _isFileToolsWindowOpen;
@@ -221,5 +223,128 @@ public sealed partial class MainViewModel
         }
 
         NavigateFileBrowserTo(parentPath, addToHistory: true);
+    }
+    /// <summary>
+    /// Opens a folder in the browser; a missing folder only reports itself and keeps the current
+    /// listing.
+    /// </summary>
+    public void NavigateFileBrowserTo(string path, bool addToHistory)
+    {
+        var trimmedPath = path?.Trim() ?? string.Empty;
+        if (string.IsNullOrWhiteSpace(trimmedPath) || !Directory.Exists(trimmedPath))
+        {
+            FileBrowserStatus = $"The folder '{trimmedPath}' does not exist.";
+            return;
+        }
+
+        var fullPath = Path.GetFullPath(trimmedPath);
+        if (addToHistory &&
+            !string.IsNullOrWhiteSpace(_currentFileBrowserFolder) &&
+            !string.Equals(_currentFileBrowserFolder, fullPath, StringComparison.Ordinal))
+        {
+            _fileBrowserBackHistory.Add(_currentFileBrowserFolder);
+        }
+
+        _currentFileBrowserFolder = fullPath;
+        FileBrowserPath = fullPath;
+        RefreshFileBrowser();
+    }
+
+    /// <summary>
+    /// Lists the current folder: folders first, then files, each by name.
+    /// </summary>
+    public void RefreshFileBrowser()
+    {
+        FileBrowserEntries.Clear();
+        try
+        {
+            var directory = new DirectoryInfo(FileBrowserPath);
+            var folders = directory.GetDirectories().OrderBy(folder => folder.Name, StringComparer.OrdinalIgnoreCase).ToList();
+            var files = directory.GetFiles().OrderBy(file => file.Name, StringComparer.OrdinalIgnoreCase).ToList();
+            foreach (var folder in folders)
+            {
+                FileBrowserEntries.Add(new FileBrowserEntryDisplayItem
+                {
+                    IsDirectory = true,
+                    Name = folder.Name,
+                    FullPath = folder.FullName,
+                    TypeText = "Folder",
+                    ModifiedText = folder.LastWriteTime.ToString("g", System.Globalization.CultureInfo.CurrentCulture),
+                    SizeText = string.Empty
+                });
+            }
+
+            foreach (var file in files)
+            {
+                FileBrowserEntries.Add(new FileBrowserEntryDisplayItem
+                {
+                    Name = file.Name,
+                    FullPath = file.FullName,
+                    TypeText = string.IsNullOrEmpty(file.Extension) ? "File" : file.Extension.TrimStart('.').ToUpperInvariant() + " file",
+                    ModifiedText = file.LastWriteTime.ToString("g", System.Globalization.CultureInfo.CurrentCulture),
+                    SizeText = FormatBytes(file.Length)
+                });
+            }
+
+            FileBrowserStatus = $"{folders.Count} folders and {files.Count} files in {directory.FullName}.";
+        }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException or ArgumentException)
+        {
+            FileBrowserStatus = exception.Message;
+        }
+    }
+
+    public void RefreshFileBrowserLocations()
+    {
+        FileBrowserLocations.Clear();
+        foreach (var (label, folder) in new[]
+                 {
+                     ("Home", Environment.SpecialFolder.UserProfile),
+                     ("Desktop", Environment.SpecialFolder.DesktopDirectory),
+                     ("Documents", Environment.SpecialFolder.MyDocuments),
+                     ("Pictures", Environment.SpecialFolder.MyPictures),
+                     ("Music", Environment.SpecialFolder.MyMusic),
+                     ("Videos", Environment.SpecialFolder.MyVideos)
+                 })
+        {
+            var path = Environment.GetFolderPath(folder);
+            if (Directory.Exists(path) && FileBrowserLocations.All(location => location.FullPath != path))
+            {
+                FileBrowserLocations.Add(new FileBrowserLocationDisplayItem { Label = label, FullPath = path, CategoryText = "Folder" });
+            }
+        }
+
+        foreach (var drive in DriveInfo.GetDrives().Where(drive => drive.IsReady && drive.DriveType is DriveType.Fixed or DriveType.Removable))
+        {
+            FileBrowserLocations.Add(new FileBrowserLocationDisplayItem { Label = drive.Name, FullPath = drive.RootDirectory.FullName, CategoryText = "Drive" });
+        }
+    }
+
+    private static string ResolveInitialFileBrowserPath()
+    {
+        var documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+        return Directory.Exists(documents)
+            ? documents
+            : Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+    }
+
+    private void AddFileMonitorLogEntry(string eventType, string path, string details)
+    {
+        FileMonitorLogEntries.Insert(0, new FileMonitorLogEntryDisplayItem
+        {
+            TimestampText = DateTime.Now.ToString("G", System.Globalization.CultureInfo.CurrentCulture),
+            EventType = eventType,
+            PathText = path,
+            DetailsText = details
+        });
+    }
+
+    /// <summary>
+    /// The watcher raises events on a pool thread, so the log is changed on the UI thread.
+    /// </summary>
+    private void OnFileMonitorEventRecorded(object? sender, FileMonitorEventRecord record)
+    {
+        Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+            AddFileMonitorLogEntry(record.EventType, record.FullPath, record.Details));
     }
 }

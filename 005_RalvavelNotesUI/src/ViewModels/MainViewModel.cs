@@ -4,33 +4,27 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Ralvavel.Notes.Core.Ble;
 using Ralvavel.Notes.Core.P2P;
+using Ralvavel.Notes.Core.Services;
 
 namespace Ralvavel.Notes.UI.ViewModels
 {
-    public partial class MainViewModel : ViewModelBase
+    public partial class MainViewModel : ObservableObject
     {
         /// <summary>
-        /// The parameterless constructor wires both services to the shared no-op instances, so the
-        /// view model works without real BLE or P2P.
+        /// File tools are set up in the constructor, so their collections are ready before the view
+        /// binds to them.
         /// </summary>
-        public MainViewModel()
-            : this(NoopBleSignalService.Shared, NoopP2PConnectionService.Shared)
-        {
-        }
-
-        public MainViewModel(IBleSignalService bleSignalService)
-            : this(bleSignalService, NoopP2PConnectionService.Shared)
-        {
-        }
-
         public MainViewModel(
+            NotesWorkspace workspace,
             IBleSignalService bleSignalService,
             IP2PConnectionService p2PConnectionService
         )
         {
+            _workspace = workspace;
             _bleSignalService = bleSignalService ?? throw new ArgumentNullException(nameof(bleSignalService));
             _p2PConnectionService = p2PConnectionService
                 ?? throw new ArgumentNullException(nameof(p2PConnectionService));
+            InitializeFileTools();
         }
 
         private string _localUserId = "Unknown";
@@ -216,6 +210,15 @@ namespace Ralvavel.Notes.UI.ViewModels
         }
 
         public ObservableCollection<string> ChatLog { get; } = new ObservableCollection<string>();
+        public ObservableCollection<BleObservedDevice> ObservedDevices { get; } =
+            new ObservableCollection<BleObservedDevice>();
+
+        private DetectedMarkerListItemModel? _selectedDetectedMarker;
+        public DetectedMarkerListItemModel? SelectedDetectedMarker
+        {
+            get => _selectedDetectedMarker;
+            set => SetProperty(ref _selectedDetectedMarker, value);
+        }
         public ObservableCollection<DetectedMarkerListItemModel> DetectedMarkers { get; } =
             new ObservableCollection<DetectedMarkerListItemModel>();
 
@@ -308,6 +311,32 @@ namespace Ralvavel.Notes.UI.ViewModels
                     sharedCoordinatesSummary
                 ));
             }
+        }
+
+        /// <summary>
+        /// The local device's card: the summary strings stand in the fields the card shows.
+        /// </summary>
+        private static BleObservedDevice BuildObservedDevice(
+            string deviceId,
+            string signalSummary,
+            string strongestSummary,
+            string firstSeenSummary,
+            string lastSeenSummary,
+            string channelSummary,
+            string securitySummary,
+            string sharedCoordinatesSummary
+        )
+        {
+            return new BleObservedDevice
+            {
+                DeviceId = deviceId,
+                Name = "This device",
+                SignalStrengthLabel = signalSummary,
+                Channel = channelSummary,
+                SecurityType = securitySummary,
+                DetectedCoordinates = sharedCoordinatesSummary,
+                RawPayload = $"{strongestSummary} | {firstSeenSummary} | {lastSeenSummary}"
+            };
         }
 
         private string? _currentUserId = null;
@@ -433,6 +462,14 @@ namespace Ralvavel.Notes.UI.ViewModels
                 !string.Equals(previousBestSecureSecurity, BestSecureSecurity, StringComparison.Ordinal) ||
                 !string.Equals(previousBestSecureDetectedCoordinates, BestSecureDetectedCoordinates, StringComparison.Ordinal) ||
                 !string.Equals(previousBestSecureRawPayload, BestSecureRawPayload, StringComparison.Ordinal);
+
+            SignalSummary = $"Current signal: {SecureSignal}";
+            StrongestSummary = $"Strongest signal: {BestSecureSignal}";
+            FirstSeenSummary = $"First seen: {BestSecureTimeFirstSeen}";
+            LastSeenSummary = $"Last seen: {BestSecureTimeLastSeen}";
+            ChannelSummary = $"Channel: {BestSecureChannel}";
+            SecuritySummary = $"Security: {BestSecureSecurity}";
+            SharedCoordinatesSummary = $"Shared coordinates: {BestSecureDetectedCoordinates}";
 
             if (signalChanged)
             {

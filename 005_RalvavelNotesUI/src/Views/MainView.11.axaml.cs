@@ -24,26 +24,19 @@ public partial class MainView : UserControl
     private NotesStorage? _storage;
     private MemoryStream? _imageAttachmentStream;
     private bool _isEditMode = false;
+    private Note? _currentNote;
     private ObservableCollection<string> totalTags = new();
 
     // Option rows: a check box with a bold caption and a dimmed, wrapping description
     private static readonly FuncDataTemplate<object> OptionTemplate = new((_, _) => BuildOptionCheckBox());
     private static readonly FuncDataTemplate<object> SecondaryOptionTemplate = new((_, _) => BuildOptionCheckBox());
 
-    public MainView()
-    {
-        InitializeComponent();
-        
-        // Add Windows keyboard shortcuts
-        this.KeyDown += OnKeyDown;
-    }
-
     private static Control BuildOptionCheckBox()
     {
         return new CheckBox
         {
             Margin = new Thickness(0, 0, 0, 8),
-            [!ToggleButton.IsCheckedProperty] = new Binding("IsChecked", BindingMode.TwoWay),
+            [!ToggleButton.IsCheckedProperty] = new Binding("IsSelected", BindingMode.TwoWay),
             Content = new StackPanel
             {
                 Spacing = 2,
@@ -52,7 +45,7 @@ public partial class MainView : UserControl
                     new TextBlock
                     {
                         FontWeight = FontWeight.SemiBold,
-                        [!TextBlock.TextProperty] = new Binding("Title")
+                        [!TextBlock.TextProperty] = new Binding("Label")
                     },
                     new TextBlock
                     {
@@ -149,6 +142,7 @@ public partial class MainView : UserControl
         tagsBox.Text = string.Join(", ", note.Tags ?? new());
         contentBox.Text = note.Body;
         encryptNoteCheckBox.IsChecked = note.KeepEncrypted;
+        _currentNote = note;
         EvaluateUserMutable(note);
         LoadImageIfPresent(note);
     }
@@ -215,6 +209,116 @@ public partial class MainView : UserControl
                     }
                 }
             };
+        }
+    }
+    /// <summary>
+    /// Entering edit mode unlocks the fields unless the note is read-only; leaving it saves the
+    /// fields as the current note (or as a new one) and refreshes the lists.
+    /// </summary>
+    private async Task ToggleEditMode(bool editMode)
+    {
+        if (editMode)
+        {
+            _isEditMode = _currentNote?.UserMutable ?? true;
+            SetNoteFieldsReadOnly(!_isEditMode);
+            return;
+        }
+
+        if (!_isEditMode)
+        {
+            return;
+        }
+
+        _isEditMode = false;
+        SetNoteFieldsReadOnly(true);
+        var note = new Note
+        {
+            FileName = _currentNote?.FileName ?? string.Empty,
+            Title = nameBox.Text?.Trim() ?? string.Empty,
+            Tags = (tagsBox.Text ?? string.Empty)
+                .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+                .Distinct()
+                .ToList(),
+            Body = contentBox.Text ?? string.Empty,
+            KeepEncrypted = encryptNoteCheckBox.IsChecked == true,
+            ImageData = _imageAttachmentStream?.ToArray() ?? _currentNote?.ImageData
+        };
+
+        await _storage!.SaveNoteAsync(note);
+        _currentNote = note;
+        EvaluateUserMutable(note);
+        await RefreshNotesList();
+    }
+
+    private void SetNoteFieldsReadOnly(bool isReadOnly)
+    {
+        nameBox.IsReadOnly = isReadOnly;
+        tagsBox.IsReadOnly = isReadOnly;
+        contentBox.IsReadOnly = isReadOnly;
+        encryptNoteCheckBox.IsEnabled = !isReadOnly;
+    }
+
+    /// <summary>
+    /// Empties the fields for a new note; nothing is saved until edit mode is left.
+    /// </summary>
+    private void ClearSelection()
+    {
+        notesListBox.SelectedItem = null;
+        _currentNote = null;
+        _imageAttachmentStream = null;
+        nameBox.Text = string.Empty;
+        tagsBox.Text = string.Empty;
+        contentBox.Text = string.Empty;
+        encryptNoteCheckBox.IsChecked = false;
+        imagePreview.Source = null;
+        SetNoteFieldsReadOnly(!_isEditMode);
+    }
+
+    private async void OnTagSelected(object? sender, SelectionChangedEventArgs e)
+    {
+        if (tagListBox.SelectedItem is ListBoxItem { Tag: string tag })
+        {
+            await RefreshNotesList(tag);
+        }
+    }
+
+    private async void OnShowAllTaggedNotes(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => await RefreshNotesList();
+
+    private async void OnNewTaggedNote(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
+    {
+        await ToggleEditMode(false);
+        ClearSelection();
+        await ToggleEditMode(true);
+    }
+
+    private async void OnEditTaggedNote(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => await ToggleEditMode(true);
+
+    private async void OnSaveTaggedNote(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => await ToggleEditMode(false);
+
+    /// <summary>
+    /// The editor's shortcuts while its panel is open: Ctrl+E edit, Ctrl+S save, Ctrl+N new.
+    /// </summary>
+    private void OnKeyDown(object? sender, KeyEventArgs e)
+    {
+        if (ViewModel?.IsNotesEditorWindowOpen != true || e.KeyModifiers != KeyModifiers.Control)
+        {
+            return;
+        }
+
+        switch (e.Key)
+        {
+            case Key.E:
+                e.Handled = true;
+                OnEditTaggedNote(sender, e);
+                break;
+            case Key.S:
+                e.Handled = true;
+                OnSaveTaggedNote(sender, e);
+                break;
+            case Key.N:
+                e.Handled = true;
+                OnNewTaggedNote(sender, e);
+                break;
         }
     }
 }

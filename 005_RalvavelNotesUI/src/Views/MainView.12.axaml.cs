@@ -26,7 +26,7 @@ public partial class MainView : UserControl
         panel.Children.Add(new TextBlock
         {
             FontWeight = FontWeight.SemiBold,
-            [!TextBlock.TextProperty] = new Binding("DisplayName"),
+            [!TextBlock.TextProperty] = new Binding("SecretName"),
         });
 
         // StringFormat adds the label only when the value is non-null. A null ProfileName shows
@@ -54,7 +54,7 @@ public partial class MainView : UserControl
         {
             Opacity = 0.62,
             TextWrapping = TextWrapping.Wrap,
-            [!TextBlock.TextProperty] = new Binding("DetailsText"),
+            [!TextBlock.TextProperty] = new Binding("Description"),
         });
 
         // The bottom-only margin of 10 spaces stacked cards without adding a gap above the first

@@ -721,7 +721,7 @@ public partial class MainView : UserControl
     {
         try
         {
-            var parsed = _timeTools.ParseDateTime(TimeUtcInputTextBox.Text ?? string.Empty, assumeUtcForNaive: false);
+            var parsed = _timeTools.ParseDateTime(TimeUtcInputTextBox.Text ?? string.Empty, assumeUtc: false);
             // The same parsed instant is shown twice, once converted to UTC and once to local
             // time. The zzz offset shows which zone each line is in.
             TimeUtcResultTextBox.Text =
@@ -738,7 +738,7 @@ public partial class MainView : UserControl
     {
         try
         {
-            var parsed = _timeTools.ParseDateTime(TimeJulianDateInputTextBox.Text ?? string.Empty, assumeUtcForNaive: false);
+            var parsed = _timeTools.ParseDateTime(TimeJulianDateInputTextBox.Text ?? string.Empty, assumeUtc: false);
             // Six decimal places of a day is about 0.0864 s. Example: 0.500000 is noon.
             TimeJulianResultTextBox.Text = _timeTools.ToJulianDay(parsed).ToString("0.000000", CultureInfo.InvariantCulture);
             UpdateTimeToolsStatus("Converted the date/time into Julian day format.");
@@ -786,8 +786,8 @@ public partial class MainView : UserControl
     {
         try
         {
-            var start = _timeTools.ParseDateTime(TimeDifferenceStartTextBox.Text ?? string.Empty, assumeUtcForNaive: false);
-            var end = _timeTools.ParseDateTime(TimeDifferenceEndTextBox.Text ?? string.Empty, assumeUtcForNaive: false);
+            var start = _timeTools.ParseDateTime(TimeDifferenceStartTextBox.Text ?? string.Empty, assumeUtc: false);
+            var end = _timeTools.ParseDateTime(TimeDifferenceEndTextBox.Text ?? string.Empty, assumeUtc: false);
             TimeDifferenceResultTextBox.Text = _timeTools.FormatDuration(end - start);
             UpdateTimeToolsStatus("Calculated the time span between the two dates.");
         }
@@ -801,7 +801,7 @@ public partial class MainView : UserControl
     {
         try
         {
-            var input = _timeTools.ParseDateTime(TimeGregorianInputTextBox.Text ?? string.Empty, assumeUtcForNaive: false);
+            var input = _timeTools.ParseDateTime(TimeGregorianInputTextBox.Text ?? string.Empty, assumeUtc: false);
             // With no selection, an empty calendar name is passed through and _timeTools decides
             // how to handle it.
             var calendar = TimeCalendarToComboBox.SelectedItem?.ToString() ?? string.Empty;

@@ -17,12 +17,12 @@ public partial class MainView : UserControl
     /// </summary>
     private async void OnRefreshAudioPreviewClick(object? sender, RoutedEventArgs e)
     {
-        await RefreshAudioPreviewAsync(AudioCaptureKind.Standard);
+        await RefreshAudioPreviewAsync(AudioCaptureKind.Microphone);
     }
 
     private async void OnRefreshEnhancedAudioPreviewClick(object? sender, RoutedEventArgs e)
     {
-        await RefreshAudioPreviewAsync(AudioCaptureKind.Enhanced);
+        await RefreshAudioPreviewAsync(AudioCaptureKind.SystemAudio);
     }
 
     private async void OnRefreshNoiseCancellationPreviewClick(object? sender, RoutedEventArgs e)
@@ -57,7 +57,7 @@ public partial class MainView : UserControl
             FontWeight = FontWeight.SemiBold
         };
         // Neither binding sets a source, so both resolve against the DataContext that the card
-        // inherits and read its Title and CreatedAt properties.
+        // inherits and read its Title and CreatedUtc properties.
         titleText.Bind(TextBlock.TextProperty, new Binding("Title"));
 
         var timestampText = new TextBlock
@@ -66,7 +66,7 @@ public partial class MainView : UserControl
         };
         // The "g" format gives the short date plus short time in the current culture, so the text
         // differs between locales.
-        timestampText.Bind(TextBlock.TextProperty, new Binding("CreatedAt") { StringFormat = "{0:g}" });
+        timestampText.Bind(TextBlock.TextProperty, new Binding("CreatedUtc") { StringFormat = "{0:g}" });
 
         var content = new StackPanel
         {

@@ -26,6 +26,17 @@ namespace Ralvavel.Notes.UI.Views
         /// </summary>
         private bool _reloadingPreviewFromEditor;
 
+        /// <summary>
+        /// How far the preview dims at the bottom of a long document.
+        /// </summary>
+        private const double DarkestPreviewLevel = 0.35;
+
+        private double PreviewLightLevel
+        {
+            get => PreviewViewer.Opacity;
+            set => PreviewViewer.Opacity = value;
+        }
+
         public MainView()
         {
             InitializeComponent();
@@ -34,6 +45,11 @@ namespace Ralvavel.Notes.UI.Views
             // consume the keys.
             AddHandler(KeyDownEvent, OnGlobalKeyDown, RoutingStrategies.Tunnel);
             AttachedToVisualTree += OnViewAttached;
+
+            // Add Windows keyboard shortcuts
+            KeyDown += OnKeyDown;
+
+            SetCardTemplates();
         }
 
         private void OnViewAttached(object? sender, VisualTreeAttachmentEventArgs e)
@@ -186,7 +202,7 @@ namespace Ralvavel.Notes.UI.Views
                     CssStyles = ""
                 });
 
-            vm.StatusText = "Export complete";
+            vm.Status = "Export complete";
             return true;
         }
 
@@ -244,7 +260,7 @@ namespace Ralvavel.Notes.UI.Views
         }
 
         /// <summary>
-        /// Binds to Name, SizeBytes and LastModified on the card's DataContext. For example, 12345
+        /// Binds to a shared file's FileName, SizeBytes and UpdatedUtc. For example, 12345
         /// shows as "12,345 bytes" under a culture that uses comma separators.
         /// </summary>
         private static Control BuildFileDetailsCard()
@@ -252,7 +268,7 @@ namespace Ralvavel.Notes.UI.Views
             var panel = new StackPanel { Spacing = 4 };
 
             var name = new TextBlock { FontWeight = FontWeight.SemiBold };
-            name.Bind(TextBlock.TextProperty, new Binding("Name"));
+            name.Bind(TextBlock.TextProperty, new Binding("FileName"));
             panel.Children.Add(name);
 
             var size = new TextBlock { Opacity = 0.6 };
@@ -260,7 +276,7 @@ namespace Ralvavel.Notes.UI.Views
             panel.Children.Add(size);
 
             var modified = new TextBlock { Opacity = 0.6 };
-            modified.Bind(TextBlock.TextProperty, new Binding("LastModified") { StringFormat = "{0:g}" });
+            modified.Bind(TextBlock.TextProperty, new Binding("UpdatedUtc") { StringFormat = "{0:g}" });
             panel.Children.Add(modified);
 
             return new Border
@@ -274,14 +290,14 @@ namespace Ralvavel.Notes.UI.Views
         }
 
         /// <summary>
-        /// Binds to Date, Preview and UpdatedAt. The preview text is cut to two wrapped lines.
+        /// Binds to a standup's StandupDate, SummaryText and UpdatedUtc. The preview text is cut to two wrapped lines.
         /// </summary>
-        private static Control BuildNoteCard()
+        private static Control BuildStandupCard()
         {
             var panel = new StackPanel { Spacing = 4 };
 
             var date = new TextBlock { FontWeight = FontWeight.SemiBold };
-            date.Bind(TextBlock.TextProperty, new Binding("Date") { StringFormat = "{0:yyyy-MM-dd}" });
+            date.Bind(TextBlock.TextProperty, new Binding("StandupDate") { StringFormat = "{0:yyyy-MM-dd}" });
             panel.Children.Add(date);
 
             var preview = new TextBlock
@@ -290,11 +306,11 @@ namespace Ralvavel.Notes.UI.Views
                 MaxLines = 2,
                 TextWrapping = TextWrapping.Wrap
             };
-            preview.Bind(TextBlock.TextProperty, new Binding("Preview"));
+            preview.Bind(TextBlock.TextProperty, new Binding("SummaryText"));
             panel.Children.Add(preview);
 
             var updated = new TextBlock { Opacity = 0.5 };
-            updated.Bind(TextBlock.TextProperty, new Binding("UpdatedAt") { StringFormat = "Updated {0:g}" });
+            updated.Bind(TextBlock.TextProperty, new Binding("UpdatedUtc") { StringFormat = "Updated {0:g}" });
             panel.Children.Add(updated);
 
             return new Border

@@ -11,11 +11,6 @@ namespace Ralvavel.Notes.UI.Views;
 
 public partial class MainView : UserControl
 {
-    public MainView()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Builds one entry card in code; its texts bind by name to Title, Subtitle, Preview and Detail
     /// on whatever DataContext the card inherits, so a renamed property leaves that line blank

@@ -11,11 +11,6 @@ namespace Ralvavel.Notes.UI.Views
 {
     public partial class MainView : UserControl
     {
-        public MainView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the card template for one observed device. All text comes from bindings on the
         /// card's data context, so the bound object must expose the property names used below.

@@ -7,12 +7,13 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
+using Avalonia.VisualTree;
 
 namespace Ralvavel.Notes.UI.Views
 {
     public partial class MainView : UserControl
     {
-        private partial class XamlClosure_2
+        private partial class CardTemplates
         {
             /// <summary>
             /// Builds one entry card: description, status and a file-report line stacked with 3
@@ -33,11 +34,11 @@ namespace Ralvavel.Notes.UI.Views
 
                 var descriptionText = new TextBlock { FontWeight = FontWeight.SemiBold };
                 panel.Children.Add(descriptionText);
-                descriptionText.Bind(TextBlock.TextProperty, new Binding("_description"));
+                descriptionText.Bind(TextBlock.TextProperty, new Binding("EventType"));
 
                 var statusText = new TextBlock { Opacity = 0.68 };
                 panel.Children.Add(statusText);
-                statusText.Bind(TextBlock.TextProperty, new Binding("_status"));
+                statusText.Bind(TextBlock.TextProperty, new Binding("TimestampText"));
 
                 // Wrapping lets a long report grow the card taller rather than being cut off.
                 var filesReportText = new TextBlock
@@ -46,7 +47,7 @@ namespace Ralvavel.Notes.UI.Views
                     TextWrapping = TextWrapping.Wrap
                 };
                 panel.Children.Add(filesReportText);
-                filesReportText.Bind(TextBlock.TextProperty, new Binding("_filesReportStatus"));
+                filesReportText.Bind(TextBlock.TextProperty, new Binding("DetailsText"));
 
                 return border;
             }
@@ -57,8 +58,6 @@ namespace Ralvavel.Notes.UI.Views
             /// </summary>
             public static object Build_7(IServiceProvider serviceProvider)
             {
-                var context = CreateContext(serviceProvider);
-
                 var border = new Border
                 {
                     Padding = new Thickness(10.0, 10.0, 10.0, 10.0),
@@ -69,7 +68,7 @@ namespace Ralvavel.Notes.UI.Views
                 // Direct plus Bubble routing lets a press on any child text block reach the row
                 // handler as well as a press on the border itself; the final false means presses
                 // already marked handled are skipped.
-                border.AddHandler<PointerPressedEventArgs>(InputElement.PointerPressedEvent, context.RootObject.OnFileBrowserEntryPointerPressed, RoutingStrategies.Direct | RoutingStrategies.Bubble, false);
+                border.AddHandler<PointerPressedEventArgs>(InputElement.PointerPressedEvent, (sender, e) => border.FindAncestorOfType<MainView>()?.OnFileBrowserEntryPointerPressed(sender, e), RoutingStrategies.Direct | RoutingStrategies.Bubble, false);
 
                 // Star widths share the row in the ratio 2.3 : 1.1 : 1.2 : 0.9, so out of 5.5
                 // parts the name column gets about 42% of the width left after the three 10-unit
@@ -87,7 +86,7 @@ namespace Ralvavel.Notes.UI.Views
                 };
                 border.Child = grid;
 
-                // Trimming with an ellipsis keeps a long PDF name inside its column instead of
+                // Trimming with an ellipsis keeps a long name inside its column instead of
                 // pushing into the size column.
                 var nameText = new TextBlock
                 {
@@ -96,17 +95,17 @@ namespace Ralvavel.Notes.UI.Views
                 };
                 // No column is set, so the name falls in column 0.
                 grid.Children.Add(nameText);
-                nameText.Bind(TextBlock.TextProperty, new Binding("_firstPdfName"));
+                nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
 
-                var pdfSizeText = new TextBlock { Opacity = 0.72 };
-                grid.Children.Add(pdfSizeText);
-                Grid.SetColumn(pdfSizeText, 1);
-                pdfSizeText.Bind(TextBlock.TextProperty, new Binding("_firstPdfSize"));
+                var typeText = new TextBlock { Opacity = 0.72 };
+                grid.Children.Add(typeText);
+                Grid.SetColumn(typeText, 1);
+                typeText.Bind(TextBlock.TextProperty, new Binding("TypeText"));
 
-                var pagesText = new TextBlock { Opacity = 0.72 };
-                grid.Children.Add(pagesText);
-                Grid.SetColumn(pagesText, 2);
-                pagesText.Bind(TextBlock.TextProperty, new Binding("_firstPdfPages"));
+                var modifiedText = new TextBlock { Opacity = 0.72 };
+                grid.Children.Add(modifiedText);
+                Grid.SetColumn(modifiedText, 2);
+                modifiedText.Bind(TextBlock.TextProperty, new Binding("ModifiedText"));
 
                 // Right alignment pins the file size to the row's right edge.
                 var fileSizeText = new TextBlock
@@ -116,7 +115,7 @@ namespace Ralvavel.Notes.UI.Views
                 };
                 grid.Children.Add(fileSizeText);
                 Grid.SetColumn(fileSizeText, 3);
-                fileSizeText.Bind(TextBlock.TextProperty, new Binding("_fileSize"));
+                fileSizeText.Bind(TextBlock.TextProperty, new Binding("SizeText"));
 
                 return border;
             }

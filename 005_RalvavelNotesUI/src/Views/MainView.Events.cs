@@ -87,6 +87,17 @@ private void OnTextSwapInputOutput(object? sender, RoutedEventArgs e)
     UpdateTextToolStatus("Swapped the Text Tools input and output panes.");
 }
 
+private void UpdateTextToolStatus(string message)
+{
+    TextToolStatusText.Text = message;
+}
+
+private void UpdateDetectedTextFormat()
+{
+    var detection = _textTools.DetectFormat(GetTextToolsInputText());
+    TextDetectedFormatText.Text = $"Detected format: {detection.Description}";
+}
+
 private string GetTextToolsInputText() => TextToolsEditorTextBox.Text ?? string.Empty;
 private string GetTextToolsOutputText() => TextToolsOutputTextBox.Text ?? string.Empty;
 

@@ -9,7 +9,7 @@ namespace Ralvavel.Notes.UI.Views
 {
     public partial class MainView
     {
-        private partial class XamlClosure_2
+        private partial class CardTemplates
         {
             public static object Build_12(IServiceProvider serviceProvider)
             {
@@ -25,15 +25,15 @@ namespace Ralvavel.Notes.UI.Views
                 border.Child = panel;
 
                 var heading = new TextBlock { FontWeight = FontWeight.SemiBold };
-                heading.Bind(TextBlock.TextProperty, new Binding("ReadAt") { StringFormat = "Reading: {0:g}" });
+                heading.Bind(TextBlock.TextProperty, new Binding("CapturedUtc") { StringFormat = "Reading: {0:g}" });
                 panel.Children.Add(heading);
 
                 var firstDetail = new TextBlock { Opacity = 0.72 };
-                firstDetail.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+                firstDetail.Bind(TextBlock.TextProperty, new Binding("CoordinateText"));
                 panel.Children.Add(firstDetail);
 
                 var secondDetail = new TextBlock { Opacity = 0.72 };
-                secondDetail.Bind(TextBlock.TextProperty, new Binding("Detail"));
+                secondDetail.Bind(TextBlock.TextProperty, new Binding("SignalText"));
                 panel.Children.Add(secondDetail);
 
                 return border;

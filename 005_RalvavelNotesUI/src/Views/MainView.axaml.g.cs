@@ -9,7 +9,7 @@ namespace Ralvavel.Notes.UI.Views
 {
     partial class MainView : UserControl
     {
-        private class XamlClosure_2
+        private partial class CardTemplates
         {
             public static object Build_4(IServiceProvider serviceProvider)
             {
@@ -32,14 +32,14 @@ namespace Ralvavel.Notes.UI.Views
                             new TextBlock()
                             {
                                 Opacity = 0.7,
-                                [!TextBlock.TextProperty] = new Binding("SelectedNote.ModifiedAt")
+                                [!TextBlock.TextProperty] = new Binding("SelectedNote.UpdatedUtc")
                             },
                             new TextBlock()
                             {
                                 Opacity = 0.7,
                                 MaxLines = 2,
                                 TextWrapping = TextWrapping.Wrap,
-                                [!TextBlock.TextProperty] = new Binding("SelectedNote.PreviewText")
+                                [!TextBlock.TextProperty] = new Binding("SelectedNote.Content")
                             },
                             new TextBlock()
                             {

@@ -18,7 +18,7 @@ namespace Ralvavel.Notes.UI.Views {
     /// </summary>
     public partial class MainView : UserControl {
         
-        private partial class XamlClosure_2 {
+        private partial class CardTemplates {
             
             public static object Build_5(IServiceProvider serviceProvider) {
                     var card = new global::Avalonia.Controls.Border();

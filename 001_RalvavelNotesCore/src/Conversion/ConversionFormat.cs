@@ -1,0 +1,8 @@
+namespace Ralvavel.Notes.Core.Conversion;
+
+public enum ConversionFormat
+{
+    Html,
+    Markdown,
+    PlainText
+}

@@ -1,0 +1,185 @@
+using System.ComponentModel;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Media;
+using Markdig.Syntax;
+using Ralvavel.Notes.Core.Conversion;
+using Ralvavel.Notes.Core.Models;
+using Ralvavel.Notes.UI.ViewModels;
+
+namespace Ralvavel.Notes.UI.Views;
+
+/// <summary>
+/// Handlers of the layout that no other part holds, and the card templates set on its lists.
+/// </summary>
+public partial class MainView : UserControl
+{
+    private MainViewModel? _observedViewModel;
+
+    private void SetCardTemplates()
+    {
+        SelectedNoteCard.ContentTemplate = new FuncDataTemplate<object>((_, _) => (Control)CardTemplates.Build_4(null!));
+        NotesList.ItemTemplate = new FuncDataTemplate<Note>((_, _) => BuildNoteCard());
+        SharedFilesList.ItemTemplate = new FuncDataTemplate<SharedFileItem>((_, _) => BuildFileDetailsCard());
+        SyncedDevicesList.ItemTemplate = new FuncDataTemplate<SyncedDeviceDisplayItem>((_, _) => (Control)CardTemplates.Build_5(null!));
+        WifiAccessPointsList.ItemTemplate = new FuncDataTemplate<WifiAccessPointDisplayItem>((_, _) => BuildObservedDeviceCard());
+        FoxHuntTargetsList.ItemTemplate = new FuncDataTemplate<FoxHuntTargetDisplayItem>((_, _) => (Control)CardTemplates.Build_11(null!));
+        FoxHuntReadingsList.ItemTemplate = new FuncDataTemplate<FoxHuntReadingDisplayItem>((_, _) => (Control)CardTemplates.Build_12(null!));
+        NetworkChatMessagesList.ItemTemplate = new FuncDataTemplate<NetworkChatMessageDisplayItem>((_, _) => BuildEntryCard());
+        PortScanFindingsList.ItemTemplate = new FuncDataTemplate<PortScanFindingDisplayItem>((_, _) => (Control)CardTemplates.Build_13(null!));
+        AwsSecretProfileSelectionsList.ItemTemplate = OptionTemplate;
+        AwsSecretRegionSelectionsList.ItemTemplate = SecondaryOptionTemplate;
+        AwsSecretEntriesList.ItemTemplate = new FuncDataTemplate<AwsSecretSummary>((_, _) => CreateProfileCard());
+        StandupsList.ItemTemplate = new FuncDataTemplate<StandupEntry>((_, _) => BuildStandupCard());
+        FileMonitorLogList.ItemTemplate = new FuncDataTemplate<FileMonitorLogEntryDisplayItem>((_, _) => (Control)CardTemplates.Build_6(null!));
+        FileBrowserEntriesList.ItemTemplate = new FuncDataTemplate<FileBrowserEntryDisplayItem>((_, _) => (Control)CardTemplates.Build_7(null!));
+        DataContextChanged += OnMainViewDataContextChanged;
+        // The editor lives in the tab template, so its text changes are caught as they bubble up.
+        AddHandler(TextBox.TextChangedEvent, (sender, e) =>
+        {
+            if (e.Source is TextBox { Name: "MarkdownEditor" })
+            {
+                OnEditorTextChanged(sender, e);
+            }
+        });
+    }
+
+    private void OnMainViewDataContextChanged(object? sender, EventArgs e)
+    {
+        if (_observedViewModel is not null)
+        {
+            _observedViewModel.PropertyChanged -= OnViewModelPropertyChanged;
+        }
+
+        _observedViewModel = ViewModel;
+        if (_observedViewModel is not null)
+        {
+            _observedViewModel.PropertyChanged += OnViewModelPropertyChanged;
+        }
+    }
+
+    private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName == nameof(MainViewModel.PreviewHtml))
+        {
+            RenderPreview();
+        }
+    }
+
+    /// <summary>
+    /// Draws the active tab's markdown block by block: headings large and bold, list items with
+    /// bullets, code in a monospace face.
+    /// </summary>
+    private void RenderPreview()
+    {
+        HtmlView.Children.Clear();
+        var markdown = ViewModel?.ActiveTab?.Content;
+        if (ViewModel?.RendererIsHtml != true || string.IsNullOrEmpty(markdown))
+        {
+            return;
+        }
+
+        foreach (var block in Markdig.Markdown.Parse(markdown))
+        {
+            var source = markdown.Substring(block.Span.Start, block.Span.Length);
+            var text = block is CodeBlock ? source.Trim('`', '\r', '\n', ' ') : Markdig.Markdown.ToPlainText(source).Trim();
+            if (block is ListBlock)
+            {
+                text = string.Join(Environment.NewLine, text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(line => "• " + line.Trim()));
+            }
+
+            HtmlView.Children.Add(new SelectableTextBlock
+            {
+                Text = text,
+                TextWrapping = TextWrapping.Wrap,
+                FontSize = block is HeadingBlock heading ? Math.Max(16, 30 - (heading.Level * 3)) : 14,
+                FontWeight = block is HeadingBlock ? FontWeight.Bold : FontWeight.Normal,
+                FontFamily = block is CodeBlock ? new FontFamily("monospace") : FontFamily.Default
+            });
+        }
+    }
+
+    private void OnExportFormatSelected(object? sender, SelectionChangedEventArgs e)
+    {
+        if (ExportFormatComboBox.SelectedItem is MarkdownExportFormat format)
+        {
+            TryExportMarkdownFormat(format.Format);
+        }
+    }
+
+    private void OnOpenExportFolder(object? sender, RoutedEventArgs e)
+    {
+        OpenDefaultExportFolder(MarkdownConversionService.DefaultExportFolder);
+    }
+
+    /// <summary>
+    /// Moves the line between the editor and the tool panels, keeping 120 pixels for each.
+    /// </summary>
+    private void OnEditorNotesResizeDragDelta(object? sender, VectorEventArgs e)
+    {
+        var available = ToolPanelsHost.Bounds.Height + ((Control)ToolPanelsHost.Parent!).Bounds.Height - ToolPanelsHost.Bounds.Height;
+        ToolPanelsHost.Height = Math.Clamp(ToolPanelsHost.Height - e.Vector.Y, 120, Math.Max(120, available - 120));
+    }
+
+    /// <summary>
+    /// Moves the line before the right panel, keeping it between 220 and 640 pixels wide.
+    /// </summary>
+    private void OnRightResizeDragDelta(object? sender, VectorEventArgs e)
+    {
+        var column = MainLayoutGrid.ColumnDefinitions[4];
+        column.Width = new GridLength(Math.Clamp(column.ActualWidth - e.Vector.X, 220, 640));
+    }
+
+    private void OnLeftResizeDragStarted(object? sender, VectorEventArgs e) => SetResizing(sender, true);
+
+    private void OnLeftResizeDragCompleted(object? sender, VectorEventArgs e) => SetResizing(sender, false);
+
+    private void OnRightResizeDragStarted(object? sender, VectorEventArgs e) => SetResizing(sender, true);
+
+    private void OnRightResizeDragCompleted(object? sender, VectorEventArgs e) => SetResizing(sender, false);
+
+    /// <summary>
+    /// The thumb stays highlighted while it is dragged, even when the pointer leaves it.
+    /// </summary>
+    private static void SetResizing(object? sender, bool isResizing)
+    {
+        if (sender is Thumb thumb)
+        {
+            thumb.Opacity = isResizing ? 0.75 : 1;
+        }
+    }
+
+    private void OnFileBrowserLocationSelected(object? sender, SelectionChangedEventArgs e)
+    {
+        if (ViewModel?.SelectedFileBrowserLocation is { } location)
+        {
+            ViewModel.NavigateFileBrowserTo(location.FullPath, addToHistory: true);
+        }
+    }
+
+    /// <summary>
+    /// A folder row opens the folder; a file row is offered to the file monitor.
+    /// </summary>
+    private void OnFileBrowserEntryPointerPressed(object? sender, PointerPressedEventArgs e)
+    {
+        if (ViewModel is null || (sender as Control)?.DataContext is not FileBrowserEntryDisplayItem entry)
+        {
+            return;
+        }
+
+        ViewModel.SelectedFileBrowserEntry = entry;
+        if (entry.IsDirectory)
+        {
+            ViewModel.NavigateFileBrowserTo(entry.FullPath, addToHistory: true);
+        }
+        else
+        {
+            ViewModel.SetFileMonitorPath(entry.FullPath);
+        }
+
+        e.Handled = true;
+    }
+}
