@@ -247,7 +247,10 @@ public partial class MainView : UserControl
         await _storage!.SaveNoteAsync(note);
         _currentNote = note;
         EvaluateUserMutable(note);
+        // The lists are rebuilt with nothing selected; clearing a list that has a selection fails.
+        notesListBox.SelectedItem = null;
         await RefreshNotesList();
+        notesListBox.SelectedItem = notesListBox.Items.OfType<ListBoxItem>().FirstOrDefault(item => Equals(item.Tag, note.FileName));
     }
 
     private void SetNoteFieldsReadOnly(bool isReadOnly)
@@ -278,11 +281,17 @@ public partial class MainView : UserControl
     {
         if (tagListBox.SelectedItem is ListBoxItem { Tag: string tag })
         {
+            tagListBox.SelectedItem = null;
+            notesListBox.SelectedItem = null;
             await RefreshNotesList(tag);
         }
     }
 
-    private async void OnShowAllTaggedNotes(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => await RefreshNotesList();
+    private async void OnShowAllTaggedNotes(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
+    {
+        notesListBox.SelectedItem = null;
+        await RefreshNotesList();
+    }
 
     private async void OnNewTaggedNote(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {

@@ -1,0 +1,84 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
+using Ralvavel.Notes.Core;
+using Ralvavel.Notes.UI;
+using Ralvavel.Notes.UI.Views;
+using Xunit;
+
+namespace RalvavelNotes.Tests.UI;
+
+public class TaggedNotesTests
+{
+    private static async Task WaitUntilAsync(Func<bool> condition)
+    {
+        for (var attempt = 0; attempt < 200 && !condition(); attempt++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(25);
+        }
+
+        Assert.True(condition());
+    }
+
+    private static void Click(MainView view, string caption) =>
+        view.GetLogicalDescendants().OfType<Button>().First(button => Equals(button.Content, caption))
+            .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+    [AvaloniaFact]
+    public async Task SavedNotesAreListedAndFilteredByTag()
+    {
+        var viewModel = await App.CreateMainViewModelAsync(Path.Combine(Path.GetTempPath(), "ralvavel-tags-" + Guid.NewGuid().ToString("N")));
+        var view = new MainView { DataContext = viewModel };
+        new Window { Content = view }.Show();
+        viewModel.OpenNotesEditorWindow();
+        var notes = view.FindControl<ListBox>("notesListBox")!;
+        var tags = view.FindControl<ListBox>("tagListBox")!;
+        var trip = "Trip " + Guid.NewGuid().ToString("N");
+
+        foreach (var (title, tagText, body) in new[] { (trip, "travel, 2027", "Pack the tent"), ("Recipes " + trip, "food", "Soup") })
+        {
+            Click(view, "New (Ctrl+N)");
+            view.FindControl<TextBox>("nameBox")!.Text = title;
+            view.FindControl<TextBox>("tagsBox")!.Text = tagText;
+            view.FindControl<TextBox>("contentBox")!.Text = body;
+            view.FindControl<CheckBox>("encryptNoteCheckBox")!.IsChecked = true;
+            Click(view, "Save (Ctrl+S)");
+            await WaitUntilAsync(() => notes.Items.OfType<ListBoxItem>().Any(item => Equals(item.Content, title)));
+        }
+
+        Assert.Contains(tags.Items.OfType<ListBoxItem>(), item => Equals(item.Content, "2027"));
+        tags.SelectedItem = tags.Items.OfType<ListBoxItem>().First(item => Equals(item.Content, "travel"));
+        await WaitUntilAsync(() => notes.Items.Count == 1);
+
+        Assert.Equal(new object?[] { trip }, notes.Items.OfType<ListBoxItem>().Select(item => item.Content).ToArray());
+        notes.SelectedItem = notes.Items.OfType<ListBoxItem>().First(item => Equals(item.Content, trip));
+        await WaitUntilAsync(() => view.FindControl<TextBox>("contentBox")!.Text == "Pack the tent");
+        Assert.True(view.FindControl<TextBox>("contentBox")!.IsReadOnly);
+    }
+
+    [Fact]
+    public async Task EncryptedNotesHideTheirBodyAndReadOnlyNotesCannotBeChanged()
+    {
+        var storage = new NotesStorage(Path.Combine(Path.GetTempPath(), "ralvavel-store-" + Guid.NewGuid().ToString("N")));
+        await storage.InitializeAsync();
+        var secret = new Note { Title = "Secret", Tags = ["x"], Body = "the body in clear", KeepEncrypted = true };
+        await storage.SaveNoteAsync(secret);
+
+        var file = Directory.GetFiles(Path.Combine(storage.DataRoot, "tagged-notes")).Single();
+        Assert.DoesNotContain("the body in clear", File.ReadAllText(file));
+        var reopened = new NotesStorage(storage.DataRoot);
+        await reopened.InitializeAsync();
+        var loaded = await reopened.LoadNoteAsync(secret.FileName);
+        Assert.Equal("the body in clear", loaded?.Body);
+        Assert.Equal(["x"], loaded?.Tags);
+
+        var fixedNote = new Note { Title = "Fixed", Body = "v1", UserMutable = false };
+        await storage.SaveNoteAsync(fixedNote);
+        fixedNote.Body = "v2";
+        await Assert.ThrowsAsync<InvalidOperationException>(() => storage.SaveNoteAsync(fixedNote));
+        Assert.Equal("v1", (await storage.LoadNoteAsync(fixedNote.FileName))?.Body);
+    }
+}
