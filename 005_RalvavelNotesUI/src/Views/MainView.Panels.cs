@@ -5,6 +5,7 @@ using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Media;
+using Avalonia.Threading;
 using Markdig.Syntax;
 using Ralvavel.Notes.Core.Conversion;
 using Ralvavel.Notes.Core.Models;
@@ -18,6 +19,7 @@ namespace Ralvavel.Notes.UI.Views;
 public partial class MainView : UserControl
 {
     private MainViewModel? _observedViewModel;
+    private readonly DispatcherTimer _nearbyDevicesTimer = new() { Interval = TimeSpan.FromSeconds(2) };
 
     private void SetCardTemplates()
     {
@@ -37,6 +39,7 @@ public partial class MainView : UserControl
         FileMonitorLogList.ItemTemplate = new FuncDataTemplate<FileMonitorLogEntryDisplayItem>((_, _) => (Control)CardTemplates.Build_6(null!));
         FileBrowserEntriesList.ItemTemplate = new FuncDataTemplate<FileBrowserEntryDisplayItem>((_, _) => (Control)CardTemplates.Build_7(null!));
         DataContextChanged += OnMainViewDataContextChanged;
+        _nearbyDevicesTimer.Tick += (_, _) => ViewModel?.RefreshFromLatestLocalId();
         // The editor lives in the tab template, so its text changes are caught as they bubble up.
         AddHandler(TextBox.TextChangedEvent, (sender, e) =>
         {
@@ -66,6 +69,11 @@ public partial class MainView : UserControl
         if (e.PropertyName == nameof(MainViewModel.PreviewHtml))
         {
             RenderPreview();
+        }
+        else if (e.PropertyName == nameof(MainViewModel.IsNearbyDevicesWindowOpen))
+        {
+            // The nearby devices are polled only while their panel is open.
+            _nearbyDevicesTimer.IsEnabled = ViewModel?.IsNearbyDevicesWindowOpen == true;
         }
     }
 
