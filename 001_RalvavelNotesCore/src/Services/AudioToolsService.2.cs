@@ -130,9 +130,9 @@ public sealed partial class AudioToolsService
 
     /// <summary>
     /// Reads Morse beeps from a WAV clip: the loudness envelope is split into beeps and gaps, and
-    /// the shortest of them is taken as one unit. A beep cut off at either end of the clip is
-    /// ignored. MorsePattern uses the same spacing as EncodeTextToMorse; an unknown letter decodes
-    /// as '?'. A clip without beeps is a success with empty text.
+    /// the shortest of them is taken as one unit. A letter that the start or end of the clip may
+    /// have cut short is left out. MorsePattern uses the same spacing as EncodeTextToMorse; an
+    /// unknown letter decodes as '?'. A clip without beeps is a success with empty text.
     /// </summary>
     public AudioMorseDecodeResult DecodeMorseFromAudio(string wavPath)
     {
@@ -164,8 +164,7 @@ public sealed partial class AudioToolsService
                     runs.Add((on, 1));
             }
 
-            // Blips and dropouts shorter than 15 ms join their neighbours, and the runs touching
-            // either end of the clip are dropped, since they may be cut off.
+            // Blips and dropouts shorter than 15 ms join their neighbours.
             for (var i = 1; i < runs.Count - 1; i++)
             {
                 if (runs[i].Length < 3)
@@ -175,43 +174,57 @@ public sealed partial class AudioToolsService
                     i--;
                 }
             }
-
-            if (runs.Count > 0)
-                runs.RemoveAt(0);
-            if (runs.Count > 0)
-                runs.RemoveAt(runs.Count - 1);
-            if (runs.Count > 0 && !runs[0].On)
-                runs.RemoveAt(0);
-            if (runs.Count > 0 && !runs[^1].On)
-                runs.RemoveAt(runs.Count - 1);
         }
 
-        if (runs.Count == 0)
+        // The runs touching either end of the clip may be cut off, so only the runs between them
+        // are read, and a letter that the clip's edge may have cut short is left out.
+        var inner = runs.Count > 2 ? runs.GetRange(1, runs.Count - 2) : [];
+        if (!inner.Any(run => run.On))
             return new AudioMorseDecodeResult { IsSuccess = true, Message = "No Morse beeps were heard in the clip." };
 
-        var unit = (double)runs.Min(run => run.Length);
-        var pattern = new StringBuilder();
-        foreach (var (on, length) in runs)
+        var unit = (double)inner.Min(run => run.Length);
+        bool CutsLetter((bool On, int Length) edge, (bool On, int Length) next) =>
+            edge.On ? next.Length < 2 * unit : edge.Length < 2 * unit;
+        var dropFirst = CutsLetter(runs[0], inner[0]);
+        var dropLast = CutsLetter(runs[^1], inner[^1]);
+
+        var words = new List<List<string>> { new() };
+        var letter = new StringBuilder();
+        foreach (var (on, length) in inner.SkipWhile(run => !run.On))
         {
             var units = length / unit;
             if (on)
-                pattern.Append(units < 2 ? '.' : '-');
-            else if (units >= 5)
-                pattern.Append(" / ");
-            else if (units >= 2)
-                pattern.Append(' ');
+            {
+                letter.Append(units < 2 ? '.' : '-');
+                continue;
+            }
+
+            if (units < 2 || letter.Length == 0)
+                continue;
+
+            words[^1].Add(letter.ToString());
+            letter.Clear();
+            if (units >= 5)
+                words.Add([]);
         }
 
-        var morse = pattern.ToString();
-        var text = string.Join(' ', morse.Split(" / ")
-            .Select(word => string.Concat(word.Split(' ', StringSplitOptions.RemoveEmptyEntries)
-                .Select(letter => SymbolByMorse.TryGetValue(letter, out var symbol) ? symbol : '?'))));
+        if (letter.Length > 0)
+            words[^1].Add(letter.ToString());
+        if (dropFirst && words[0].Count > 0)
+            words[0].RemoveAt(0);
+        if (dropLast && words[^1].Count > 0)
+            words[^1].RemoveAt(words[^1].Count - 1);
+        words.RemoveAll(word => word.Count == 0);
+        if (words.Count == 0)
+            return new AudioMorseDecodeResult { IsSuccess = true, Message = "No complete Morse letter was heard in the clip." };
+
+        var text = string.Join(' ', words.Select(word => string.Concat(word.Select(code => SymbolByMorse.TryGetValue(code, out var symbol) ? symbol : '?'))));
         return new AudioMorseDecodeResult
         {
             IsSuccess = true,
-            Message = $"Decoded {text.Count(char.IsLetterOrDigit)} characters from the Morse beeps.",
+            Message = $"Decoded {text.Count(character => character != ' ')} characters from the Morse beeps.",
             DecodedText = text,
-            MorsePattern = morse
+            MorsePattern = string.Join(" / ", words.Select(word => string.Join(' ', word)))
         };
     }
 

@@ -774,5 +774,47 @@ namespace Ralvavel.Notes.UI.Views
             _morseCodeListenTimer.Tick += async (_, _) => await RefreshMorseCodeListeningAsync();
             _morseCodeTimerInitialized = true;
         }
+
+        /// <summary>
+        /// Records one microphone snippet, decodes its beeps and appends new text. Like speech to
+        /// text, only one snippet is in flight at a time and the same text is not appended twice
+        /// in a row.
+        /// </summary>
+        private async Task RefreshMorseCodeListeningAsync()
+        {
+            if (ViewModel is null || !ViewModel.IsMorseCodeListening || _morseCodeRefreshInProgress)
+                return;
+
+            _morseCodeRefreshInProgress = true;
+            AudioCaptureOperationResult? capture = null;
+
+            try
+            {
+                capture = await _audioTools.CaptureSpeechSnippetAsync();
+                if (!capture.IsSuccess)
+                {
+                    ViewModel.MorseCodeStatus = capture.Message;
+                    return;
+                }
+
+                var decoded = _audioTools.DecodeMorseFromAudio(capture.OutputPath);
+                ViewModel.MorseCodeStatus = decoded.Message;
+                var normalized = NormalizeSpeechToTextText(decoded.DecodedText);
+                if (!decoded.IsSuccess || string.IsNullOrWhiteSpace(normalized) ||
+                    string.Equals(normalized, _lastMorseCodeNormalized, StringComparison.OrdinalIgnoreCase))
+                    return;
+
+                _lastMorseCodeNormalized = normalized;
+                ViewModel.MorseCodeDecodedText = string.IsNullOrWhiteSpace(ViewModel.MorseCodeDecodedText)
+                    ? normalized
+                    : ViewModel.MorseCodeDecodedText.TrimEnd() + " " + normalized;
+            }
+            finally
+            {
+                _morseCodeRefreshInProgress = false;
+                if (capture is not null)
+                    SafeDeleteFile(capture.OutputPath);
+            }
+        }
     }
 }
