@@ -168,11 +168,11 @@ private bool TryGetSearchText(out string searchText)
 private void SelectTextRange(int start, int length)
 {
     // Focus comes first so the selection is shown in the editor. The caret is put at the end of
-    // the match.
+    // the match, before the selection is set, because moving the caret clears the selection.
     TextToolsEditorTextBox.Focus();
+    TextToolsEditorTextBox.CaretIndex = start + length;
     TextToolsEditorTextBox.SelectionStart = start;
     TextToolsEditorTextBox.SelectionEnd = start + length;
-    TextToolsEditorTextBox.CaretIndex = start + length;
 }
 
 private TextFormatKind GetDetectedTextFormatKind()
