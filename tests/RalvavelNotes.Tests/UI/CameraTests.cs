@@ -1,0 +1,123 @@
+using System.Diagnostics;
+using System.Globalization;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.VisualTree;
+using Ralvavel.Notes.UI;
+using Ralvavel.Notes.UI.ViewModels;
+using Ralvavel.Notes.UI.Views;
+using Xunit;
+
+namespace RalvavelNotes.Tests.UI;
+
+/// <summary>Runs stubs/webcam/start-webcam on /dev/video7 for the camera tests.</summary>
+public sealed class WebcamStandIn : IDisposable
+{
+    public const string Device = "/dev/video7";
+    private readonly Process _process;
+
+    public WebcamStandIn()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "RalvavelNotes.sln")))
+        {
+            root = Path.GetDirectoryName(root)!;
+        }
+
+        var info = new ProcessStartInfo(Path.Combine(root, "stubs/webcam/start-webcam"), Device) { RedirectStandardOutput = true };
+        info.Environment["WEBCAM_SIZE"] = "800x600";
+        _process = Process.Start(info)!;
+        _process.StandardOutput.ReadLine(); // printed once the pipe exists
+    }
+
+    public void Dispose()
+    {
+        // SIGTERM lets the script stop its ffmpeg writer and remove the pipe.
+        Process.Start("kill", ["-TERM", _process.Id.ToString(CultureInfo.InvariantCulture)])!.WaitForExit();
+        _process.WaitForExit(10000);
+    }
+}
+
+public class CameraTests : IClassFixture<WebcamStandIn>
+{
+    private readonly string _temp = Directory.CreateTempSubdirectory("ralvavel-camera-").FullName;
+
+    [AvaloniaFact]
+    public async Task StandInWebcamIsListedPhotographedAndRecorded()
+    {
+        var (vm, view) = await OpenCameraAsync();
+        Assert.Contains(vm.CameraDevices, device => device.DeviceIdentifier == WebcamStandIn.Device);
+        vm.SelectedCameraDevice = vm.CameraDevices.First(device => device.DeviceIdentifier == WebcamStandIn.Device);
+        Assert.NotNull(view.FindControl<Image>("CameraPreviewImage")!.Source);
+        Assert.NotNull(view.FindControl<Image>("VideoPreviewImage")!.Source);
+
+        vm.CameraResolution = "640x480";
+        vm.LastCapturedPhotoPath = Path.Combine(_temp, "photo.jpg");
+        Press(view, "Capture photo");
+        await Until(() => vm.CameraStatus.StartsWith("Saved photo to", StringComparison.Ordinal), () => vm.CameraStatus);
+        Assert.Equal("video,640,480", Probe(vm.LastCapturedPhotoPath, "stream=codec_type,width,height"));
+
+        vm.VideoResolution = "640x480";
+        vm.LastRecordedVideoPath = Path.Combine(_temp, "clip.mp4");
+        Press(view, "Start recording");
+        await Until(() => vm.IsVideoRecording, () => vm.VideoStatus);
+        await Task.Delay(2000);
+        Press(view, "Stop recording");
+        await Until(() => vm.VideoStatus.StartsWith("Saved video to", StringComparison.Ordinal), () => vm.VideoStatus);
+        Assert.Equal("video,640,480", Probe(vm.LastRecordedVideoPath, "stream=codec_type,width,height"));
+        // How much of the 2 seconds gets encoded depends on the machine's speed.
+        Assert.True(double.Parse(Probe(vm.LastRecordedVideoPath, "format=duration"), CultureInfo.InvariantCulture) > 0);
+    }
+
+    [AvaloniaFact]
+    public async Task CaptureWithoutDeviceSaysSo()
+    {
+        var (vm, view) = await OpenCameraAsync();
+        vm.SelectedCameraDevice = null;
+        Press(view, "Capture photo");
+        await Until(() => vm.CameraStatus == "No camera device is selected. Refresh devices to detect a webcam first.", () => vm.CameraStatus);
+        Press(view, "Start recording");
+        await Until(() => vm.VideoStatus == "No camera device is selected. Refresh devices to detect a webcam first.", () => vm.VideoStatus);
+        Assert.False(vm.IsVideoRecording);
+    }
+
+    /// <summary>Opens the panel from the launcher and waits for its device refresh and both previews.</summary>
+    private async Task<(MainViewModel Vm, MainView View)> OpenCameraAsync()
+    {
+        var vm = await App.CreateMainViewModelAsync(Path.Combine(_temp, "data"));
+        var view = new MainView { DataContext = vm };
+        new Window { Content = view, Width = 1400, Height = 900 }.Show();
+        view.FindControl<Control>("ToolLauncher")!.GetVisualDescendants().OfType<Button>().First(b => b.Content as string == "Camera")
+            .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.True(vm.IsCameraToolsWindowOpen);
+        await Until(() => vm.VideoStatus == "Video preview updated.", () => vm.VideoStatus);
+        return (vm, view);
+    }
+
+    private static void Press(MainView view, string text)
+    {
+        var all = view.GetVisualDescendants().ToList();
+        var title = all.FindIndex(v => v is TextBlock { Text: "Camera tools" } block && block.Classes.Contains("panelTitle"));
+        all.Skip(title).OfType<Button>().First(b => b.Content as string == text).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+    }
+
+    private static async Task Until(Func<bool> condition, Func<string> status)
+    {
+        var end = DateTime.UtcNow.AddSeconds(30);
+        while (!condition())
+        {
+            Assert.True(DateTime.UtcNow < end, "timed out; status: " + status());
+            await Task.Delay(50);
+        }
+    }
+
+    private static string Probe(string? path, string entries)
+    {
+        var info = new ProcessStartInfo("ffprobe", ["-v", "error", "-select_streams", "v:0", "-show_entries", entries, "-of", "csv=p=0", path!]) { RedirectStandardOutput = true };
+        using var process = Process.Start(info)!;
+        var output = process.StandardOutput.ReadToEnd().Trim();
+        process.WaitForExit();
+        return output;
+    }
+}
