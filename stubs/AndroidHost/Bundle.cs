@@ -1,0 +1,6 @@
+// Stands in for Android: Android.OS.Bundle, the saved activity state.
+namespace Android.OS;
+
+public class Bundle
+{
+}
