@@ -65,8 +65,10 @@ public partial class MainView : UserControl
         // Only the first attach creates and initializes storage, so detaching and re-attaching the
         // view does not reload the store.
         if (_storage != null) return;
-        _storage = new NotesStorage();
-        await _storage.InitializeAsync();
+        // The field is set only once the storage is ready, so nothing saves into it half-initialized.
+        var storage = new NotesStorage();
+        await storage.InitializeAsync();
+        _storage = storage;
 
         // Storage must be initialized before this, because RefreshNotesList dereferences _storage
         // without a null check.

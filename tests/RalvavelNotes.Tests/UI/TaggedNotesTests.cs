@@ -34,6 +34,8 @@ public class TaggedNotesTests
         var view = new MainView { DataContext = viewModel };
         new Window { Content = view }.Show();
         viewModel.OpenNotesEditorWindow();
+        var storage = typeof(MainView).GetField("_storage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+        await WaitUntilAsync(() => storage.GetValue(view) is not null);
         var notes = view.FindControl<ListBox>("notesListBox")!;
         var tags = view.FindControl<ListBox>("tagListBox")!;
         var trip = "Trip " + Guid.NewGuid().ToString("N");
