@@ -35,7 +35,7 @@ public sealed class AudioAnalysisSurface : Avalonia.Controls.Control
 
     public override void Render(Avalonia.Media.DrawingContext context)
     {
-        var bounds = Bounds;
+        var bounds = new Rect(0, 0, Bounds.Width, Bounds.Height);
         context.FillRectangle(new SolidColorBrush(Color.Parse("#F6F9FC")), bounds);
         context.DrawRectangle(new Pen(new SolidColorBrush(Color.Parse("#D3DEE8")), 1), bounds);
 
