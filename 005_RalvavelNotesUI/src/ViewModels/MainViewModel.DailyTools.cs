@@ -29,7 +29,9 @@ public sealed partial class MainViewModel
             }
 
             // The filters also apply at once, but they are written to the workspace only by
-            // SaveDailyTodoVisibilityAsync.
+            // SaveDailyTodoVisibilityAsync. The in-memory state takes the value now, since the
+            // refresh copies the flags from it.
+            _workspace.State.ShowCompletedTodoItems = value;
             RefreshDailyToolsFromWorkspace();
         }
     }
@@ -44,6 +46,7 @@ public sealed partial class MainViewModel
                 return;
             }
 
+            _workspace.State.ShowUncompletedTodoItems = value;
             RefreshDailyToolsFromWorkspace();
         }
     }
