@@ -168,6 +168,19 @@ public partial class MainView : UserControl
         }
     }
 
+    private void OnStartPeerChatWithSelectedMarker(object? sender, RoutedEventArgs e)
+    {
+        ViewModel?.HandleStartPeerChatRequested(ViewModel.SelectedDetectedMarker?.DeviceId);
+    }
+
+    /// <summary>
+    /// Answers the request popup; the target falls back to the view model's own choice.
+    /// </summary>
+    private void OnStartPeerChatFromRequest(object? sender, RoutedEventArgs e)
+    {
+        ViewModel?.HandleStartPeerChatRequested();
+    }
+
     /// <summary>
     /// A folder row opens the folder; a file row is offered to the file monitor.
     /// </summary>
