@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Ralvavel.Notes.Core.Models;
 
 namespace Ralvavel.Notes.UI.ViewModels;
@@ -204,6 +205,28 @@ public sealed partial class MainViewModel
     }
 
     public void CloseNearbyDevicesWindow() => IsNearbyDevicesWindowOpen = false;
+
+    /// <summary>
+    /// The Open…Window methods close the panels they list; the panels added beside them (time, fox
+    /// hunt, chat, port scanner, notes editor, nearby devices) close here when another panel opens.
+    /// </summary>
+    protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+    {
+        base.OnPropertyChanged(e);
+        if (e.PropertyName is not { } name || !name.EndsWith("WindowOpen", StringComparison.Ordinal) ||
+            name is nameof(IsAnagramWindowOpen) or nameof(IsScrabbleWindowOpen) or nameof(IsAudioHearingRangesWindowOpen) ||
+            GetType().GetProperty(name)?.GetValue(this) is not true)
+        {
+            return;
+        }
+
+        IsTimeToolsWindowOpen &= name == nameof(IsTimeToolsWindowOpen);
+        IsFoxHuntWindowOpen &= name == nameof(IsFoxHuntWindowOpen);
+        IsNetworkChatWindowOpen &= name == nameof(IsNetworkChatWindowOpen);
+        IsPortScannerWindowOpen &= name == nameof(IsPortScannerWindowOpen);
+        IsNotesEditorWindowOpen &= name == nameof(IsNotesEditorWindowOpen);
+        IsNearbyDevicesWindowOpen &= name == nameof(IsNearbyDevicesWindowOpen);
+    }
 
     /// <summary>
     /// Closes every tool panel, so only the one opened next shows.
