@@ -213,6 +213,7 @@ public partial class MainView : UserControl
             };
         }
     }
+
     /// <summary>
     /// Entering edit mode unlocks the fields unless the note is read-only; leaving it saves the
     /// fields as the current note (or as a new one) and refreshes the lists.
