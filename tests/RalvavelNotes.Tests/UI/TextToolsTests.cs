@@ -55,6 +55,8 @@ public sealed class TextToolsTests
         Click(view, "TextOpenPathTextBox", "Open");
         await WaitForAsync(() => status.Text?.StartsWith("Opened") == true);
         Assert.Equal("name,age\nann,31\nbob,42\n", editor.Text);
+        // The format is detected when the editor reports its text change, which it posts.
+        await WaitForAsync(() => Get<TextBlock>(view, "TextDetectedFormatText").Text?.Contains("CSV") == true);
         Assert.Contains("CSV", Get<TextBlock>(view, "TextDetectedFormatText").Text);
 
         Get<TextBox>(view, "TextFindTextBox").Text = @"\d+";
