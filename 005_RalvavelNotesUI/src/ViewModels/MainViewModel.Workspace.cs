@@ -229,7 +229,8 @@ public sealed partial class MainViewModel
     }
 
     /// <summary>
-    /// Closes every tool panel, so only the one opened next shows.
+    /// Closes the panels the Open…Window methods list; opening the next panel closes the rest
+    /// through OnPropertyChanged, so only that one shows.
     /// </summary>
     private void CloseToolWindows()
     {
@@ -249,12 +250,6 @@ public sealed partial class MainViewModel
         IsScrabbleWindowOpen = false;
         IsQaToolsWindowOpen = false;
         IsDailyToolsWindowOpen = false;
-        IsTimeToolsWindowOpen = false;
-        IsFoxHuntWindowOpen = false;
-        IsNetworkChatWindowOpen = false;
-        IsPortScannerWindowOpen = false;
-        IsNotesEditorWindowOpen = false;
-        IsNearbyDevicesWindowOpen = false;
     }
 
     /// <summary>
