@@ -18,15 +18,10 @@ public static class MarkdownConversionService
     {
         get
         {
-            var baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+            var baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
             if (string.IsNullOrWhiteSpace(baseFolder))
             {
                 baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            }
-
-            if (string.IsNullOrWhiteSpace(baseFolder))
-            {
-                baseFolder = AppContext.BaseDirectory;
             }
 
             return Path.Combine(baseFolder, "RalvavelNotes", "Exports");

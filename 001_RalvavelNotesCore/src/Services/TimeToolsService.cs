@@ -121,13 +121,17 @@ public sealed class TimeToolsService
     public string ConvertGregorianToCalendar(DateTime date, string calendarName)
     {
         var calendar = ResolveCalendar(calendarName);
-        var year = calendar.GetYear(date);
-        var month = calendar.GetMonth(date);
-        var day = calendar.GetDayOfMonth(date);
-
-        // Out-of-range dates for a calendar throw from the Calendar methods, not as
-        // InvalidOperationException.
-        return $"{calendarName}: {year:D4}-{month:D2}-{day:D2}";
+        try
+        {
+            var year = calendar.GetYear(date);
+            var month = calendar.GetMonth(date);
+            var day = calendar.GetDayOfMonth(date);
+            return $"{calendarName}: {year:D4}-{month:D2}-{day:D2}";
+        }
+        catch (ArgumentOutOfRangeException)
+        {
+            throw new InvalidOperationException($"{date:yyyy-MM-dd} is outside the {calendarName} calendar.");
+        }
     }
 
     public DateTime ConvertCalendarToGregorian(string calendarName, int year, int month, int day)

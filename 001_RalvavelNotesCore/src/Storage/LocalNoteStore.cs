@@ -130,7 +130,7 @@ public sealed class LocalNoteStore
     /// Format is title, blank line, content, e.g. "Plan" and "a\nb" give "Plan\n\na\nb"; empty
     /// content writes the title alone.
     /// </summary>
-    private static string SerializeNoteFile(string title, string content)
+    internal static string SerializeNoteFile(string title, string content)
     {
         var normalizedTitle = string.IsNullOrWhiteSpace(title) ? "Untitled note" : title.Trim();
         return string.IsNullOrWhiteSpace(content)

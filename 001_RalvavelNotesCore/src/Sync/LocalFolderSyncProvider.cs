@@ -1,5 +1,6 @@
 using System.Text.Json;
 using Ralvavel.Notes.Core.Models;
+using Ralvavel.Notes.Core.Storage;
 
 namespace Ralvavel.Notes.Core.Sync;
 
@@ -37,8 +38,27 @@ public sealed class LocalFolderSyncProvider : ISyncProvider
     {
         var snapshotPath = SyncLayout.GetNotesSnapshotPath(GetSyncRoot(settings));
         Directory.CreateDirectory(Path.GetDirectoryName(snapshotPath)!);
-        await using var stream = File.Create(snapshotPath);
-        await JsonSerializer.SerializeAsync(stream, snapshot, SerializerOptions, cancellationToken);
+        await WriteExportAsync(snapshotPath, snapshot, cancellationToken);
+
+        // Visible exports beside the snapshot; pull reads the snapshot only.
+        var syncRoot = GetSyncRoot(settings);
+        var noteExportsDirectory = Directory.CreateDirectory(SyncLayout.GetNoteExportsDirectory(syncRoot)).FullName;
+        foreach (var note in snapshot.Notes.Where(note => !note.DeletedUtc.HasValue))
+        {
+            await File.WriteAllTextAsync(Path.Combine(noteExportsDirectory, note.StorageFileName), LocalNoteStore.SerializeNoteFile(note.Title, note.Content), cancellationToken);
+        }
+
+        Directory.CreateDirectory(SyncLayout.GetDailyDirectory(syncRoot));
+        Directory.CreateDirectory(SyncLayout.GetDevicesDirectory(syncRoot));
+        await WriteExportAsync(SyncLayout.GetStandupsExportPath(syncRoot), snapshot.Standups, cancellationToken);
+        await WriteExportAsync(SyncLayout.GetTodosExportPath(syncRoot), snapshot.DailyTodoItems, cancellationToken);
+        await WriteExportAsync(SyncLayout.GetDevicesExportPath(syncRoot), snapshot.SyncedDevices, cancellationToken);
+    }
+
+    private static async Task WriteExportAsync<T>(string path, T value, CancellationToken cancellationToken)
+    {
+        await using var stream = File.Create(path);
+        await JsonSerializer.SerializeAsync(stream, value, SerializerOptions, cancellationToken);
     }
 
     public async Task PullSharedFileAsync(SharedFileItem sharedFile, string destinationPath, SyncSettings settings, CancellationToken cancellationToken = default)

@@ -914,8 +914,8 @@ public sealed partial class MainViewModel : ObservableObject
 
         // The interval is read back from workspace state after it was saved, not from the editor
         // text. Negative stored values are clamped to 0, which means disabled, so
-        // TimeSpan.FromMinutes never gets a negative value.
-        var intervalMinutes = Math.Max(0, _workspace.State.Sync.AutoSyncIntervalMinutes);
+        // TimeSpan.FromMinutes never gets a negative value. With AutoUpdateEnabled off it counts as 0.
+        var intervalMinutes = _workspace.State.Sync.AutoUpdateEnabled ? Math.Max(0, _workspace.State.Sync.AutoSyncIntervalMinutes) : 0;
         if (intervalMinutes == 0)
         {
             Status = "Automatic sync is disabled for this device.";

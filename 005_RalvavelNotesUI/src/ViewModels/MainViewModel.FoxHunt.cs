@@ -153,6 +153,14 @@ public sealed partial class MainViewModel
         }
 
         samples.Add(sample);
+        // The card is rebuilt so it shows the new reading count and this scan's signal.
+        var index = FoxHuntTargets.IndexOf(target);
+        if (current is not null && index >= 0)
+        {
+            FoxHuntTargets[index] = BuildFoxHuntTarget(current);
+            SelectedFoxHuntTarget = FoxHuntTargets[index];
+        }
+
         FoxHuntStatus = current is null
             ? $"{target.DisplayName} was not visible here; the reading counts as no signal."
             : $"Reading {samples.Count}: {FormatSignalStrength(sample.SignalStrengthPercent, true)} at {FormatCoordinates(sample.Latitude, sample.Longitude)}.";

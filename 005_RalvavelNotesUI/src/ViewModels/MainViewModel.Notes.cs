@@ -76,8 +76,8 @@ public sealed partial class MainViewModel
     private string GetAutoSyncDescription(string leadingText)
     {
         // A negative interval is treated as 0, and 0 adds no interval text. For example, -5 gives
-        // no suffix and 15 gives "Auto-sync every 15 minute(s)."
-        var interval = Math.Max(0, _workspace.State.Sync.AutoSyncIntervalMinutes);
+        // no suffix and 15 gives "Auto-sync every 15 minute(s)." With AutoUpdateEnabled off it counts as 0.
+        var interval = _workspace.State.Sync.AutoUpdateEnabled ? Math.Max(0, _workspace.State.Sync.AutoSyncIntervalMinutes) : 0;
         return interval == 0
             ? leadingText
             : $"{leadingText} Auto-sync every {interval} minute(s).";

@@ -276,6 +276,7 @@ public partial class MainView : UserControl
         tagsBox.Text = string.Empty;
         contentBox.Text = string.Empty;
         encryptNoteCheckBox.IsChecked = false;
+        encryptNoteCheckBox.Content = Notes.Properties.Resources.EncryptedNoteText;
         imagePreview.Source = null;
         SetNoteFieldsReadOnly(!_isEditMode);
     }

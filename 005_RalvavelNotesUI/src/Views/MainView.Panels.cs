@@ -1,4 +1,6 @@
 using System.ComponentModel;
+using System.Globalization;
+using System.Text.RegularExpressions;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
@@ -66,7 +68,7 @@ public partial class MainView : UserControl
 
     private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName == nameof(MainViewModel.PreviewHtml))
+        if (e.PropertyName is nameof(MainViewModel.PreviewHtml) or nameof(MainViewModel.UseCustomCss))
         {
             RenderPreview();
         }
@@ -79,11 +81,15 @@ public partial class MainView : UserControl
 
     /// <summary>
     /// Draws the active tab's markdown block by block: headings large and bold, list items with
-    /// bullets, code in a monospace face.
+    /// bullets, code in a monospace face; with Custom CSS on, the file's rules restyle them.
     /// </summary>
     private void RenderPreview()
     {
         HtmlView.Children.Clear();
+        var css = ReadPreviewCss();
+        ((ScrollViewer)HtmlView.Parent!).Background = css.TryGetValue("body", out var body) && body.TryGetValue("background-color", out var background) && Color.TryParse(background, out var color)
+            ? new SolidColorBrush(color)
+            : Brushes.White;
         var markdown = ViewModel?.ActiveTab?.Content;
         if (ViewModel?.RendererIsHtml != true || string.IsNullOrEmpty(markdown))
         {
@@ -99,14 +105,81 @@ public partial class MainView : UserControl
                 text = string.Join(Environment.NewLine, text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(line => "• " + line.Trim()));
             }
 
-            HtmlView.Children.Add(new SelectableTextBlock
+            var textBlock = new SelectableTextBlock
             {
                 Text = text,
                 TextWrapping = TextWrapping.Wrap,
                 FontSize = block is HeadingBlock heading ? Math.Max(16, 30 - (heading.Level * 3)) : 14,
                 FontWeight = block is HeadingBlock ? FontWeight.Bold : FontWeight.Normal,
                 FontFamily = block is CodeBlock ? new FontFamily("monospace") : FontFamily.Default
-            });
+            };
+            string[] selectors = block switch
+            {
+                HeadingBlock headingBlock => ["body", $"h{headingBlock.Level}"],
+                ListBlock => ["body", "li"],
+                CodeBlock => ["body", "pre", "code"],
+                _ => ["body", "p"]
+            };
+            foreach (var declaration in selectors.Where(css.ContainsKey).SelectMany(selector => css[selector]))
+            {
+                ApplyPreviewCss(textBlock, declaration.Key, declaration.Value);
+            }
+
+            HtmlView.Children.Add(textBlock);
+        }
+    }
+
+    /// <summary>
+    /// The declarations of the custom CSS file by selector while Custom CSS is on; a later rule
+    /// for the same selector and property wins.
+    /// </summary>
+    private Dictionary<string, Dictionary<string, string>> ReadPreviewCss()
+    {
+        var rules = new Dictionary<string, Dictionary<string, string>>();
+        if (ViewModel?.UseCustomCss != true || !File.Exists(ViewModel.CssFile))
+        {
+            return rules;
+        }
+
+        var css = Regex.Replace(File.ReadAllText(ViewModel.CssFile), @"/\*.*?\*/", string.Empty, RegexOptions.Singleline);
+        foreach (Match rule in Regex.Matches(css, @"([^{}]+)\{([^{}]*)\}"))
+        {
+            foreach (var selector in rule.Groups[1].Value.Split(',').Select(selector => selector.Trim().ToLowerInvariant()))
+            {
+                var declarations = rules.TryGetValue(selector, out var existing) ? existing : rules[selector] = [];
+                foreach (var parts in rule.Groups[2].Value.Split(';').Select(declaration => declaration.Split(':', 2)).Where(parts => parts.Length == 2))
+                {
+                    declarations[parts[0].Trim().ToLowerInvariant()] = parts[1].Trim();
+                }
+            }
+        }
+
+        return rules;
+    }
+
+    /// <summary>
+    /// Applies color, background-color, font-size in px, font-family and font-weight; anything
+    /// else is ignored.
+    /// </summary>
+    private static void ApplyPreviewCss(SelectableTextBlock textBlock, string property, string value)
+    {
+        switch (property)
+        {
+            case "color" when Color.TryParse(value, out var color):
+                textBlock.Foreground = new SolidColorBrush(color);
+                break;
+            case "background-color" when Color.TryParse(value, out var background):
+                textBlock.Background = new SolidColorBrush(background);
+                break;
+            case "font-size" when value.EndsWith("px", StringComparison.OrdinalIgnoreCase) && double.TryParse(value[..^2], NumberStyles.Float, CultureInfo.InvariantCulture, out var size):
+                textBlock.FontSize = size;
+                break;
+            case "font-family":
+                textBlock.FontFamily = new FontFamily(value.Replace("\"", string.Empty).Replace("'", string.Empty));
+                break;
+            case "font-weight" when Enum.TryParse<FontWeight>(value, true, out var weight):
+                textBlock.FontWeight = weight;
+                break;
         }
     }
 
@@ -115,6 +188,8 @@ public partial class MainView : UserControl
         if (ExportFormatComboBox.SelectedItem is MarkdownExportFormat format)
         {
             TryExportMarkdownFormat(format.Format);
+            // Back to the "Export..." placeholder, so choosing the same format again exports again.
+            ExportFormatComboBox.SelectedItem = null;
         }
     }
 

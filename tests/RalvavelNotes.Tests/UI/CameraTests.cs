@@ -57,6 +57,10 @@ public class CameraTests : IClassFixture<WebcamStandIn>
         Press(view, "Capture photo");
         await Until(() => vm.CameraStatus.StartsWith("Saved photo to", StringComparison.Ordinal), () => vm.CameraStatus);
         Assert.Equal("video,640,480", Probe(vm.LastCapturedPhotoPath, "stream=codec_type,width,height"));
+        var firstPhoto = vm.LastCapturedPhotoPath;
+        Press(view, "Capture photo");
+        await Until(() => vm.LastCapturedPhotoPath != firstPhoto, () => vm.CameraStatus);
+        Assert.True(File.Exists(firstPhoto) && File.Exists(vm.LastCapturedPhotoPath));
 
         vm.VideoResolution = "640x480";
         vm.LastRecordedVideoPath = Path.Combine(_temp, "clip.mp4");

@@ -37,6 +37,8 @@ public class MarkdownEditorTests
 
         viewModel.CloseTabCommand.Execute(viewModel.ActiveTab);
         Assert.Empty(viewModel.Tabs);
+        viewModel.CreateNewCommand.Execute(null);
+        Assert.Equal("Untitled 2", viewModel.ActiveTab!.File);
         var item = Assert.Single(viewModel.QuickListItems);
         item.OpenCommand.Execute(null);
         Assert.Equal(saved, viewModel.ActiveTab?.FilePath);

@@ -92,6 +92,8 @@ public sealed class SyncTests : IDisposable
 
         Assert.Contains(second.Notes, note => note.Title == "Folder note");
         Assert.Equal(2, second.SyncedDevices.Count);
+        Assert.Contains(Directory.GetFiles(Path.Combine(folder, "notes", "files"), "*.txt"), path => File.ReadAllText(path).StartsWith("Folder note", StringComparison.Ordinal));
+        Assert.All(new[] { "daily/standups.json", "daily/todos.json", "devices/synced-devices.json" }, path => Assert.True(File.Exists(Path.Combine(folder, path)), path));
     }
 
     [AvaloniaFact]
@@ -143,9 +145,12 @@ public sealed class SyncTests : IDisposable
         vm.SelectedSyncMethod = SyncMethod.RalvavelUtilitiesSite;
         vm.SyncTarget = "http://127.0.0.1:5080";
         vm.SyncApiKey = "k1";
+        vm.AutoUpdateEnabled = false;
         await vm.SaveSettingsAsync();
+        Assert.Equal("Sync settings saved.", vm.Status);
 
         var reloaded = await OpenAsync("data");
+        Assert.Equal("Automatic sync is disabled for this device.", reloaded.Status);
 
         Assert.Contains(reloaded.Notes, note => note.Title == "Edited" && note.Content == "Body");
         Assert.DoesNotContain(reloaded.Notes, note => note.Id == deletedId);
