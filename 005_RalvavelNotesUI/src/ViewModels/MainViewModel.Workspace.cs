@@ -185,8 +185,6 @@ public sealed partial class MainViewModel
         }
 
         IsPortScannerWindowOpen = false;
-        IsNotesEditorWindowOpen = false;
-        IsNearbyDevicesWindowOpen = false;
     }
 
     public void OpenNotesEditorWindow()
