@@ -128,7 +128,7 @@ public partial class MainView : UserControl
     /// </summary>
     private void OnEditorNotesResizeDragDelta(object? sender, VectorEventArgs e)
     {
-        var available = ToolPanelsHost.Bounds.Height + ((Control)ToolPanelsHost.Parent!).Bounds.Height - ToolPanelsHost.Bounds.Height;
+        var available = ((Control)ToolPanelsHost.Parent!).Bounds.Height;
         ToolPanelsHost.Height = Math.Clamp(ToolPanelsHost.Height - e.Vector.Y, 120, Math.Max(120, available - 120));
     }
 
