@@ -13,7 +13,6 @@ public sealed partial class MainViewModel : ObservableObject
 
     private bool _isAudioHearingRangesWindowOpen;
 
-
     private bool _isMicrophoneAudioRecording;
     private bool _isSystemAudioRecording;
     private bool _isActiveNoiseCancellationRunning;
@@ -209,8 +208,6 @@ public sealed partial class MainViewModel : ObservableObject
         IsAudioHearingRangesWindowOpen = false;
         IsAudioToolsWindowOpen = false;
     }
-
-
 
     private bool _isAwsSecretsBrowserRunning;
 
@@ -482,18 +479,6 @@ public sealed partial class MainViewModel : ObservableObject
 
     private CameraDeviceInfo? _selectedCameraDevice;
 
-
-
-
-
-
-
-
-
-
-
-
-
     private bool _isVideoRecording;
 
     public bool IsCameraToolsWindowOpen
@@ -737,17 +722,6 @@ public sealed partial class MainViewModel : ObservableObject
             OutputPath = outputPath
         };
     }
-
-
-    /// <summary>
-    /// The interval is kept as text as entered. Its value does not affect whether the monitor can
-    /// start.
-    /// </summary>
-
-
-
-
-
 
     private CancellationTokenSource? _connectivityMonitorCancellationSource;
 

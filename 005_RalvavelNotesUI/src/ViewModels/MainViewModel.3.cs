@@ -138,6 +138,10 @@ public sealed partial class MainViewModel : ObservableObject
     private string _lastRecordedVideoPath = string.Empty;
     private readonly ConnectivityMonitorService _connectivityMonitor = new();
     private string _connectivityMonitorTarget = string.Empty;
+    /// <summary>
+    /// The interval is kept as text as entered. Its value does not affect whether the monitor can
+    /// start.
+    /// </summary>
     private string _connectivityMonitorIntervalSeconds = "30";
     /// <summary>
     /// Computed once at construction, so the default path does not follow later changes to the
