@@ -1,6 +1,5 @@
-using System.ComponentModel;
-using System.Diagnostics;
 using Ralvavel.Notes.Core.Models;
+using Ralvavel.Notes.Core.Services;
 
 namespace Ralvavel.Notes.UI.Services;
 
@@ -23,7 +22,7 @@ public sealed class SoundSamplesService
         ["Rain"] = Rain
     };
 
-    private Process? _player;
+    private AudioToolsService.AudioSession? _player;
     private Task _playback = Task.CompletedTask;
     private string _playingName = string.Empty;
 
@@ -38,58 +37,36 @@ public sealed class SoundSamplesService
 
         var samples = synthesize();
         var pcm = new byte[samples.Length * 2];
-        for (var i = 0; i < samples.Length; i++)
-        {
-            var value = (short)Math.Round(Math.Clamp(samples[i], -1, 1) * short.MaxValue);
-            pcm[2 * i] = (byte)value;
-            pcm[2 * i + 1] = (byte)(value >> 8);
-        }
+        AudioToolsService.ToPcm16(samples, pcm);
 
-        Process player;
-        try
-        {
-            var startInfo = new ProcessStartInfo
-            {
-                FileName = "pacat",
-                ArgumentList = { "--playback", "--raw", "--format=s16le", $"--rate={SampleRate}", "--channels=1" },
-                RedirectStandardInput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false,
-                CreateNoWindow = true
-            };
-            player = Process.Start(startInfo) ?? throw new Win32Exception("pacat did not start.");
-        }
-        catch (Win32Exception)
-        {
-            return new AudioCaptureOperationResult { Message = "Playing sound samples needs the 'pacat' program (PulseAudio utilities) on PATH." };
-        }
+        var started = AudioToolsService.StartPlayer("Playing sound samples");
+        if (started.Failure is not null)
+            return started.Failure;
 
-        var errors = player.StandardError.ReadToEndAsync();
+        var player = started.Session!;
         _player = player;
         _playingName = Samples.Keys.First(key => key.Equals(name.Trim(), StringComparison.OrdinalIgnoreCase));
-        _playback = Task.Run(async () =>
+        _playback = player.Pump = Task.Run(async () =>
         {
             try
             {
-                await player.StandardInput.BaseStream.WriteAsync(pcm);
-                player.StandardInput.Close();
+                await player.Process.StandardInput.BaseStream.WriteAsync(pcm);
+                player.Process.StandardInput.Close();
             }
             catch (Exception ex) when (ex is IOException or ObjectDisposedException)
             {
             }
 
-            await player.WaitForExitAsync();
+            await player.Process.WaitForExitAsync();
         });
 
-        // A client that cannot reach the sound server exits at once with an error.
-        await Task.WhenAny(_playback, Task.Delay(300));
-        if (_playback.IsCompleted && player.ExitCode != 0)
+        if (await AudioToolsService.HasFailedAsync(player.Process))
         {
-            var error = (await errors).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).FirstOrDefault();
             await StopAsync();
+            var error = player.Error;
             return new AudioCaptureOperationResult
             {
-                Message = $"Could not play the {_playingName} sample: {error ?? "the sound server refused the stream"}. Check that a sound server (PulseAudio or PipeWire) is running."
+                Message = $"Could not play the {_playingName} sample: {(error.Length > 0 ? error : "the sound server refused the stream")}. Check that a sound server (PulseAudio or PipeWire) is running."
             };
         }
 
@@ -107,17 +84,7 @@ public sealed class SoundSamplesService
         var wasRunning = IsRunning;
         if (player is not null)
         {
-            try
-            {
-                if (!player.HasExited)
-                    player.Kill();
-            }
-            catch (InvalidOperationException)
-            {
-            }
-
-            await _playback;
-            player.Dispose();
+            await player.StopAsync();
         }
 
         return new AudioCaptureOperationResult
