@@ -35,11 +35,13 @@ public abstract class UiTest
         return (vm, view);
     }
 
-    /// <summary>Presses the button labelled text in the panel titled panel (or the launcher).</summary>
+    /// <summary>Presses the button labelled text in the panel titled panel (or the launcher), or the
+    /// first such button after the control named panel.</summary>
     public static void Press(MainView view, string panel, string text)
     {
         var all = (panel == "" ? view.FindControl<Control>("ToolLauncher")! : view).GetVisualDescendants().ToList();
-        var title = all.FindIndex(visual => panel == "" || visual is TextBlock { Text: var t } block && t == panel && block.Classes.Contains("panelTitle"));
+        var title = all.FindIndex(visual => panel == "" || visual is TextBlock { Text: var t } block && t == panel && block.Classes.Contains("panelTitle")
+            || visual is Control { Name: var name } && name == panel);
         var button = all.Skip(title).OfType<Button>().First(b => b.Content as string == text);
         Assert.True(button.IsEffectivelyEnabled, $"{text} is disabled");
         if (button.Command is { } command) command.Execute(button.CommandParameter);
