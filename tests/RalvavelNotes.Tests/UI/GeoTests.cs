@@ -1,7 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Interactivity;
-using Avalonia.VisualTree;
 using Ralvavel.Notes.UI;
 using Ralvavel.Notes.UI.ViewModels;
 using Ralvavel.Notes.UI.Views;
@@ -9,7 +7,7 @@ using Xunit;
 
 namespace RalvavelNotes.Tests.UI;
 
-public class GeoTests
+public class GeoTests : UiTest
 {
     [AvaloniaFact]
     public async Task NewYorkAndLondonConvertAndMeasure()
@@ -57,22 +55,6 @@ public class GeoTests
         Press(view, "", "Geo");
         Assert.True(vm.IsGeoToolsWindowOpen);
         return (vm, view);
-    }
-
-    /// <summary>Presses the button labelled text in the panel titled panel ("" for the launcher).</summary>
-    private static void Press(MainView view, string panel, string text)
-    {
-        var all = (panel == "" ? view.FindControl<Control>("ToolLauncher")! : view).GetVisualDescendants().ToList();
-        var title = all.FindIndex(v => panel == "" || v is TextBlock { Text: var t } block && t == panel && block.Classes.Contains("panelTitle"));
-        var button = all.Skip(title).OfType<Button>().First(b => b.Content as string == text);
-        if (button.Command is { } command)
-        {
-            command.Execute(button.CommandParameter);
-        }
-        else
-        {
-            button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        }
     }
 
     private static string Text(MainView view, string name) => view.FindControl<TextBlock>(name)!.Text ?? "";
