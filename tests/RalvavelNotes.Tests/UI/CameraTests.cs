@@ -2,8 +2,6 @@ using System.Diagnostics;
 using System.Globalization;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Interactivity;
-using Avalonia.VisualTree;
 using Ralvavel.Notes.UI;
 using Ralvavel.Notes.UI.ViewModels;
 using Ralvavel.Notes.UI.Views;
@@ -39,7 +37,7 @@ public sealed class WebcamStandIn : IDisposable
     }
 }
 
-public class CameraTests : IClassFixture<WebcamStandIn>
+public class CameraTests : UiTest, IClassFixture<WebcamStandIn>
 {
     private readonly string _temp = Directory.CreateTempSubdirectory("ralvavel-camera-").FullName;
 
@@ -54,17 +52,17 @@ public class CameraTests : IClassFixture<WebcamStandIn>
 
         vm.CameraResolution = "640x480";
         vm.LastCapturedPhotoPath = Path.Combine(_temp, "photo.jpg");
-        Press(view, "Capture photo");
-        await Until(() => vm.CameraStatus.StartsWith("Saved photo to", StringComparison.Ordinal), () => vm.CameraStatus);
+        Press(view, "Camera tools", "Capture photo");
+        await Until(() => vm.CameraStatus.StartsWith("Saved photo to", StringComparison.Ordinal), 30);
         Assert.Equal("video,640,480", Probe(vm.LastCapturedPhotoPath, "stream=codec_type,width,height"));
 
         vm.VideoResolution = "640x480";
         vm.LastRecordedVideoPath = Path.Combine(_temp, "clip.mp4");
-        Press(view, "Start recording");
-        await Until(() => vm.IsVideoRecording, () => vm.VideoStatus);
+        Press(view, "Camera tools", "Start recording");
+        await Until(() => vm.IsVideoRecording, 30);
         await Task.Delay(2000);
-        Press(view, "Stop recording");
-        await Until(() => vm.VideoStatus.StartsWith("Saved video to", StringComparison.Ordinal), () => vm.VideoStatus);
+        Press(view, "Camera tools", "Stop recording");
+        await Until(() => vm.VideoStatus.StartsWith("Saved video to", StringComparison.Ordinal), 30);
         Assert.Equal("video,640,480", Probe(vm.LastRecordedVideoPath, "stream=codec_type,width,height"));
         // How much of the 2 seconds gets encoded depends on the machine's speed.
         Assert.True(double.Parse(Probe(vm.LastRecordedVideoPath, "format=duration"), CultureInfo.InvariantCulture) > 0);
@@ -75,10 +73,10 @@ public class CameraTests : IClassFixture<WebcamStandIn>
     {
         var (vm, view) = await OpenCameraAsync();
         vm.SelectedCameraDevice = null;
-        Press(view, "Capture photo");
-        await Until(() => vm.CameraStatus == "No camera device is selected. Refresh devices to detect a webcam first.", () => vm.CameraStatus);
-        Press(view, "Start recording");
-        await Until(() => vm.VideoStatus == "No camera device is selected. Refresh devices to detect a webcam first.", () => vm.VideoStatus);
+        Press(view, "Camera tools", "Capture photo");
+        await Until(() => vm.CameraStatus == "No camera device is selected. Refresh devices to detect a webcam first.", 30);
+        Press(view, "Camera tools", "Start recording");
+        await Until(() => vm.VideoStatus == "No camera device is selected. Refresh devices to detect a webcam first.", 30);
         Assert.False(vm.IsVideoRecording);
     }
 
@@ -88,28 +86,10 @@ public class CameraTests : IClassFixture<WebcamStandIn>
         var vm = await App.CreateMainViewModelAsync(Path.Combine(_temp, "data"));
         var view = new MainView { DataContext = vm };
         new Window { Content = view, Width = 1400, Height = 900 }.Show();
-        view.FindControl<Control>("ToolLauncher")!.GetVisualDescendants().OfType<Button>().First(b => b.Content as string == "Camera")
-            .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Press(view, "", "Camera");
         Assert.True(vm.IsCameraToolsWindowOpen);
-        await Until(() => vm.VideoStatus == "Video preview updated.", () => vm.VideoStatus);
+        await Until(() => vm.VideoStatus == "Video preview updated.", 30);
         return (vm, view);
-    }
-
-    private static void Press(MainView view, string text)
-    {
-        var all = view.GetVisualDescendants().ToList();
-        var title = all.FindIndex(v => v is TextBlock { Text: "Camera tools" } block && block.Classes.Contains("panelTitle"));
-        all.Skip(title).OfType<Button>().First(b => b.Content as string == text).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-    }
-
-    private static async Task Until(Func<bool> condition, Func<string> status)
-    {
-        var end = DateTime.UtcNow.AddSeconds(30);
-        while (!condition())
-        {
-            Assert.True(DateTime.UtcNow < end, "timed out; status: " + status());
-            await Task.Delay(50);
-        }
     }
 
     private static string Probe(string? path, string entries)
