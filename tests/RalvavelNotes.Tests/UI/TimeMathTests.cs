@@ -3,8 +3,6 @@ using System.Text.Json;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input.Platform;
-using Avalonia.Interactivity;
-using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using Ralvavel.Notes.UI.ViewModels;
 using Ralvavel.Notes.UI.Views;
@@ -12,7 +10,7 @@ using Xunit;
 
 namespace RalvavelNotes.Tests.UI;
 
-public sealed class TimeMathTests
+public sealed class TimeMathTests : UiTest
 {
     private MainView _view = null!;
 
@@ -21,11 +19,9 @@ public sealed class TimeMathTests
         var vm = await Ralvavel.Notes.UI.App.CreateMainViewModelAsync(Path.Combine(Path.GetTempPath(), "timemath-" + Guid.NewGuid()));
         _view = new MainView { DataContext = vm };
         new Window { Content = _view }.Show();
-        Launch(launcher);
+        Press(_view, "", launcher);
         return vm;
     }
-
-    private void Launch(string caption) => Click(_view.FindControl<WrapPanel>("ToolLauncher")!, caption, 0);
 
     private T C<T>(string name) where T : Control => _view.FindControl<T>(name)!;
 
@@ -36,39 +32,21 @@ public sealed class TimeMathTests
         return box;
     }
 
-    // Clicks the visible button with this caption (or Tag) near `near` (up = logical levels to climb).
-    private static void Click(ILogical near, string caption, int up = 1)
-    {
-        for (var i = 0; i < up; i++) near = near.GetLogicalParent()!;
-        near.GetLogicalDescendants().OfType<Button>()
-            .First(b => (b.Content as string ?? b.Tag as string) == caption && b.IsEffectivelyVisible)
-            .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-    }
-
-    private static async Task WaitAsync(Func<bool> done)
-    {
-        for (var t = 0; t < 4000 && !done(); t += 50)
-        {
-            await Task.Delay(50);
-            Dispatcher.UIThread.RunJobs();
-        }
-    }
-
     [AvaloniaFact]
     public async Task StopwatchAndCountdownRun()
     {
         var vm = await OpenAsync("Time");
         var display = C<TextBlock>("TimeTimerDisplayTextBlock");
         Assert.True(display.IsEffectivelyVisible);
-        Click(display, "Start");
-        await WaitAsync(() => display.Text == "00:00:01");
-        Click(display, "Pause");
+        Press(_view, "Time tools", "Start");
+        await Until(() => display.Text == "00:00:01");
+        Press(_view, "Time tools", "Pause");
         Assert.Equal("00:00:01", display.Text);
 
         Box("TimeCountdownSecondsTextBox", "1");
         var countdown = C<TextBlock>("TimeCountdownDisplayTextBlock");
-        Click(countdown, "Start");
-        await WaitAsync(() => vm.TimeToolsStatus == "Countdown completed.");
+        Press(_view, "TimeCountdownDisplayTextBlock", "Start");
+        await Until(() => vm.TimeToolsStatus == "Countdown completed.");
         Assert.Equal("Countdown completed.", vm.TimeToolsStatus);
         Assert.Equal("00:00:00", countdown.Text);
     }
@@ -77,29 +55,33 @@ public sealed class TimeMathTests
     public async Task UtcJulianAndCalendarConversions()
     {
         var vm = await OpenAsync("Time");
-        Click(Box("TimeUtcInputTextBox", "2024-02-29 12:00:00 +00:00"), "Convert");
+        Box("TimeUtcInputTextBox", "2024-02-29 12:00:00 +00:00");
+        Press(_view, "Time tools", "Convert");
         Assert.StartsWith("UTC: 2024-02-29 12:00:00 +00:00", Box("TimeUtcResultTextBox").Text);
 
-        var julianIn = Box("TimeJulianDateInputTextBox", "2024-02-29 12:00:00 +00:00");
-        Click(julianIn, "To Julian");
+        Box("TimeJulianDateInputTextBox", "2024-02-29 12:00:00 +00:00");
+        Press(_view, "Time tools", "To Julian");
         var julianOut = Box("TimeJulianResultTextBox");
         Assert.Equal("2460370.000000", julianOut.Text);
         Box("TimeJulianValueInputTextBox", julianOut.Text);
-        Click(julianIn, "From Julian");
+        Press(_view, "Time tools", "From Julian");
         Assert.Equal(new DateTime(2024, 2, 29, 12, 0, 0), DateTimeOffset.Parse(julianOut.Text!, CultureInfo.InvariantCulture).UtcDateTime);
 
         C<ComboBox>("TimeCalendarToComboBox").SelectedItem = "Hebrew";
-        Click(Box("TimeGregorianInputTextBox", "2024-02-29"), "To calendar");
+        Box("TimeGregorianInputTextBox", "2024-02-29");
+        Press(_view, "Time tools", "To calendar");
         var result = Box("TimeCalendarResultTextBox");
         Assert.StartsWith("Hebrew: 5784-", result.Text);
         var ymd = result.Text!["Hebrew: ".Length..].Split('-');
         C<ComboBox>("TimeCalendarFromComboBox").SelectedItem = "Hebrew";
         Box("TimeCalendarYearTextBox", ymd[0]);
         Box("TimeCalendarMonthTextBox", ymd[1]);
-        Click(Box("TimeCalendarDayTextBox", ymd[2]), "To Gregorian");
+        Box("TimeCalendarDayTextBox", ymd[2]);
+        Press(_view, "Time tools", "To Gregorian");
         Assert.Equal("2024-02-29", result.Text);
 
-        Click(Box("TimeUtcInputTextBox", "not a date"), "Convert");
+        Box("TimeUtcInputTextBox", "not a date");
+        Press(_view, "Time tools", "Convert");
         Assert.StartsWith("The date and time could not be parsed", vm.TimeToolsStatus);
     }
 
@@ -108,20 +90,23 @@ public sealed class TimeMathTests
     {
         var vm = await OpenAsync("Math");
         var display = Box("MathCalculatorDisplayTextBox");
-        foreach (var key in "(2+3)*4^2=") Click(display, key.ToString());
+        foreach (var key in "(2+3)*4^2=") Press(_view, "Math tools", key.ToString());
         Assert.Equal("80", display.Text);
-        Click(display, "C");
-        foreach (var key in "(2=") Click(display, key.ToString());
+        Press(_view, "Math tools", "C");
+        foreach (var key in "(2=") Press(_view, "Math tools", key.ToString());
         Assert.Equal("The expression has mismatched parentheses.", vm.MathToolsStatus);
 
-        Click(Box("MathCircleRadiusTextBox", "2"), "Calculate");
+        Box("MathCircleRadiusTextBox", "2");
+        Press(_view, "Math tools", "Calculate");
         Assert.Equal("4", Box("MathCircleDiameterTextBox").Text);
         Assert.StartsWith("12.56637", Box("MathCircleAreaTextBox").Text);
-        Click(Box("MathCircleRadiusTextBox", "-1"), "Calculate");
+        Box("MathCircleRadiusTextBox", "-1");
+        Press(_view, "Math tools", "Calculate");
         Assert.Equal("Circle radius must be greater than 0.", vm.MathToolsStatus);
 
         Box("MathTriangleSideBTextBox", "4");
-        Click(Box("MathTriangleSideATextBox", "3"), "Calculate");
+        Box("MathTriangleSideATextBox", "3");
+        Press(_view, "MathTriangleSideATextBox", "Calculate");
         Assert.Equal("5", Box("MathTriangleHypotenuseTextBox").Text);
     }
 
@@ -130,10 +115,10 @@ public sealed class TimeMathTests
     {
         await OpenAsync("QA data");
         var first = Box("QaFirstNameTextBox");
-        Click(first, "Generate", 2);
+        Press(_view, "QA test data", "Generate");
         Assert.False(string.IsNullOrWhiteSpace(first.Text));
-        Click(first, "Copy JSON", 2);
-        await WaitAsync(() => C<TextBlock>("QaToolStatusText").Text == "Copied the full QA record as JSON.");
+        Press(_view, "QA test data", "Copy JSON");
+        await Until(() => C<TextBlock>("QaToolStatusText").Text == "Copied the full QA record as JSON.");
         var json = await TopLevel.GetTopLevel(_view)!.Clipboard!.TryGetTextAsync();
         Assert.Equal(first.Text, JsonDocument.Parse(json!).RootElement.GetProperty("FirstName").GetString());
     }
@@ -146,16 +131,16 @@ public sealed class TimeMathTests
         Box("ScrabbleSlot2TextBox", "e");
         Dispatcher.UIThread.RunJobs();
         Assert.Equal("Z", slot1.Text);
-        Click(slot1, "Find words", 2);
+        Press(_view, "Scrabble helper", "Find words");
         Assert.Contains("zebra", vm.ScrabbleResults);
-        Click(slot1, "Clear slots", 2);
+        Press(_view, "Scrabble helper", "Clear slots");
         Assert.Equal(string.Empty, slot1.Text);
         Assert.Empty(vm.ScrabbleResults);
 
-        var input = Box("AnagramInputTextBox", "listen");
-        Launch("Anagram");
+        Box("AnagramInputTextBox", "listen");
+        Press(_view, "", "Anagram");
         Assert.True(vm.IsAnagramWindowOpen);
-        Click(input, "Find words");
+        Press(_view, "Anagram helper", "Find words");
         Assert.Contains("silent", vm.AnagramResults);
     }
 }
