@@ -1,7 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Interactivity;
-using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using Ralvavel.Notes.UI.ViewModels;
 using Ralvavel.Notes.UI.Views;
@@ -9,7 +7,7 @@ using Xunit;
 
 namespace RalvavelNotes.Tests.UI;
 
-public sealed class TextToolsTests
+public sealed class TextToolsTests : UiTest
 {
     private static async Task<(MainView View, MainViewModel Vm, string Dir)> OpenAsync()
     {
@@ -24,23 +22,6 @@ public sealed class TextToolsTests
 
     private static T Get<T>(MainView view, string name) where T : Control => view.FindControl<T>(name)!;
 
-    // Clicks the button with this caption in the tool panel that holds the named control.
-    private static void Click(MainView view, string controlInPanel, string caption)
-    {
-        var panel = Get<Control>(view, controlInPanel).FindLogicalAncestorOfType<Border>()!;
-        var button = panel.GetLogicalDescendants().OfType<Button>().Single(b => caption.Equals(b.Content));
-        button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-    }
-
-    private static async Task WaitForAsync(Func<bool> done)
-    {
-        for (var i = 0; i < 250 && !done(); i++)
-        {
-            await Task.Delay(20);
-            Dispatcher.UIThread.RunJobs();
-        }
-    }
-
     [AvaloniaFact]
     public async Task OpensFindsReplacesAndSavesCsv()
     {
@@ -52,25 +33,25 @@ public sealed class TextToolsTests
         var status = Get<TextBlock>(view, "TextToolStatusText");
 
         Get<TextBox>(view, "TextOpenPathTextBox").Text = csvPath;
-        Click(view, "TextOpenPathTextBox", "Open");
-        await WaitForAsync(() => status.Text?.StartsWith("Opened") == true);
+        Press(view, "Text tools", "Open");
+        await Until(() => status.Text?.StartsWith("Opened") == true);
         Assert.Equal("name,age\nann,31\nbob,42\n", editor.Text);
         // The format is detected when the editor reports its text change, which it posts.
-        await WaitForAsync(() => Get<TextBlock>(view, "TextDetectedFormatText").Text?.Contains("CSV") == true);
+        await Until(() => Get<TextBlock>(view, "TextDetectedFormatText").Text?.Contains("CSV") == true);
         Assert.Contains("CSV", Get<TextBlock>(view, "TextDetectedFormatText").Text);
 
         Get<TextBox>(view, "TextFindTextBox").Text = @"\d+";
         Get<CheckBox>(view, "TextRegexModeCheckBox").IsChecked = true;
-        Click(view, "TextFindTextBox", "Find");
+        Press(view, "Text tools", "Find");
         Assert.Equal("31", editor.Text!.Substring(editor.SelectionStart, editor.SelectionEnd - editor.SelectionStart));
 
         Get<TextBox>(view, "TextReplaceTextBox").Text = "#";
-        Click(view, "TextReplaceTextBox", "Replace all");
+        Press(view, "Text tools", "Replace all");
         Assert.Equal("name,age\nann,#\nbob,#\n", Get<TextBox>(view, "TextToolsOutputTextBox").Text);
 
         Get<TextBox>(view, "TextSavePathTextBox").Text = Path.Combine(dir, "out");
-        Click(view, "TextSavePathTextBox", "Save");
-        await WaitForAsync(() => status.Text?.StartsWith("Saved") == true);
+        Press(view, "Text tools", "Save");
+        await Until(() => status.Text?.StartsWith("Saved") == true);
         Assert.Equal("name,age\nann,#\nbob,#\n", await File.ReadAllTextAsync(Path.Combine(dir, "out.csv")));
     }
 
@@ -82,7 +63,7 @@ public sealed class TextToolsTests
         Get<TextBox>(view, "TextToolsEditorTextBox").Text = "abc";
         Get<TextBox>(view, "TextFindTextBox").Text = "(abc";
         Get<CheckBox>(view, "TextRegexModeCheckBox").IsChecked = true;
-        Click(view, "TextFindTextBox", "Find");
+        Press(view, "Text tools", "Find");
         Assert.StartsWith("The regular expression is invalid:", Get<TextBlock>(view, "TextToolStatusText").Text);
     }
 
@@ -95,15 +76,15 @@ public sealed class TextToolsTests
         var result = Get<TextBox>(view, "EncodingResultTextBox");
 
         source.Text = "héllo";
-        Click(view, "EncodingSourceTextBox", "Base64 encode");
+        Press(view, "Encoding tools", "Base64 encode");
         Assert.Equal("aMOpbGxv", result.Text);
 
         source.Text = result.Text;
-        Click(view, "EncodingSourceTextBox", "Base64 decode");
+        Press(view, "Encoding tools", "Base64 decode");
         Assert.Equal("héllo", result.Text);
 
         source.Text = "%%%";
-        Click(view, "EncodingSourceTextBox", "Base64 decode");
+        Press(view, "Encoding tools", "Base64 decode");
         Assert.StartsWith("Invalid Base64:", Get<TextBlock>(view, "EncodingToolStatusText").Text);
         Assert.Equal("héllo", result.Text);
     }
