@@ -1,8 +1,6 @@
 using System.Diagnostics;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Interactivity;
-using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using Ralvavel.Notes.Core.Services;
 using Ralvavel.Notes.UI;
@@ -31,7 +29,7 @@ public sealed class AudioServerFixture
 public sealed class AudioCollection : ICollectionFixture<AudioServerFixture>;
 
 [Collection("Audio")]
-public class AudioTests
+public class AudioTests : UiTest
 {
     private async Task<(MainView View, MainViewModel Vm)> OpenAsync()
     {
@@ -39,24 +37,8 @@ public class AudioTests
         var view = new MainView { DataContext = vm };
         new Window { Content = view, Width = 1400, Height = 900 }.Show();
         Dispatcher.UIThread.RunJobs();
-        Click(view, "Audio");
+        Press(view, "", "Audio");
         return (view, vm);
-    }
-
-    private static void Click(MainView view, string content)
-    {
-        view.GetLogicalDescendants().OfType<Button>().Single(b => (string?)b.Content == content)
-            .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        Dispatcher.UIThread.RunJobs();
-    }
-
-    private static async Task WaitAsync(Func<bool> done, int seconds = 20)
-    {
-        for (var i = 0; i < seconds * 20 && !done(); i++)
-        {
-            await Task.Delay(50);
-            Dispatcher.UIThread.RunJobs();
-        }
     }
 
     [AvaloniaFact]
@@ -66,15 +48,15 @@ public class AudioTests
         Assert.True(vm.IsAudioToolsWindowOpen);
         vm.ToneGeneratorFrequency = "440";
         vm.SelectedToneGeneratorWaveform = "Sine";
-        Click(view, "Start tone");
-        await WaitAsync(() => vm.IsToneGeneratorRunning);
-        Click(view, "Record system audio");
-        await WaitAsync(() => vm.IsSystemAudioRecording);
+        Press(view, "Audio tools", "Start tone");
+        await Until(() => vm.IsToneGeneratorRunning);
+        Press(view, "Audio tools", "Record system audio");
+        await Until(() => vm.IsSystemAudioRecording);
         await Task.Delay(1500);
-        Click(view, "Stop system audio");
-        await WaitAsync(() => !vm.IsSystemAudioRecording && vm.SystemAudioStatus.StartsWith("Saved"));
-        Click(view, "Stop tone");
-        await WaitAsync(() => !vm.IsToneGeneratorRunning);
+        Press(view, "Audio tools", "Stop system audio");
+        await Until(() => !vm.IsSystemAudioRecording && vm.SystemAudioStatus.StartsWith("Saved"));
+        Press(view, "Audio tools", "Stop tone");
+        await Until(() => !vm.IsToneGeneratorRunning);
 
         var peak = view.FindControl<TextBlock>("SystemAudioPeakText")!.Text!;
         var hz = double.Parse(peak.Split(' ')[^2]);
@@ -88,10 +70,10 @@ public class AudioTests
     {
         var (view, vm) = await OpenAsync();
         vm.TextToSpeechInput = "hello world";
-        Click(view, "Start listening");
-        Click(view, "Speak");
-        await WaitAsync(() => vm.SpeechToTextTranscript.Contains("hello", StringComparison.OrdinalIgnoreCase), 30);
-        Click(view, "Stop listening");
+        Press(view, "Audio tools", "Start listening");
+        Press(view, "Audio tools", "Speak");
+        await Until(() => vm.SpeechToTextTranscript.Contains("hello", StringComparison.OrdinalIgnoreCase), 30);
+        Press(view, "Audio tools", "Stop listening");
         Assert.Contains("hello", vm.SpeechToTextTranscript, StringComparison.OrdinalIgnoreCase);
     }
 
@@ -100,11 +82,11 @@ public class AudioTests
     {
         var (view, vm) = await OpenAsync();
         vm.MorseCodeInput = "SOS";
-        Click(view, "Listen for Morse");
-        Click(view, "Play Morse");
+        Press(view, "Audio tools", "Listen for Morse");
+        Press(view, "Audio tools", "Play Morse");
         Assert.Equal("... --- ...", vm.MorseCodeEncodedText);
-        await WaitAsync(() => vm.MorseCodeDecodedText.Contains("SOS"), 30);
-        Click(view, "Stop listening for Morse");
+        await Until(() => vm.MorseCodeDecodedText.Contains("SOS"), 30);
+        Press(view, "Audio tools", "Stop listening for Morse");
         Assert.Contains("SOS", vm.MorseCodeDecodedText);
     }
 
@@ -116,8 +98,8 @@ public class AudioTests
         Environment.SetEnvironmentVariable("PULSE_SERVER", "unix:/nonexistent/pulse-socket");
         try
         {
-            Click(view, "Record microphone");
-            await WaitAsync(() => vm.MicrophoneAudioStatus.StartsWith("Could not record"));
+            Press(view, "Audio tools", "Record microphone");
+            await Until(() => vm.MicrophoneAudioStatus.StartsWith("Could not record"));
         }
         finally
         {
