@@ -2,12 +2,9 @@ using System.Runtime.InteropServices;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.LogicalTree;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using Avalonia.Interactivity;
 using Avalonia.Threading;
-using Avalonia.VisualTree;
 using Ralvavel.Notes.UI;
 using Ralvavel.Notes.UI.Views;
 using Xunit;
@@ -17,7 +14,7 @@ using ZXing.QrCode;
 
 namespace RalvavelNotes.Tests.UI;
 
-public class ImageToolsTests
+public class ImageToolsTests : UiTest
 {
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "ralvavel-image-" + Guid.NewGuid().ToString("N"));
 
@@ -35,25 +32,6 @@ public class ImageToolsTests
 
     private static string? Status(MainView view) => Get<TextBlock>(view, "ImageToolStatusText").Text;
 
-    private static void Click(MainView view, string content)
-    {
-        var panel = Get<Control>(view, "ImageEditorSurface").GetVisualAncestors().OfType<Border>().First(b => b.Classes.Contains("toolPanel"));
-        panel.GetLogicalDescendants().OfType<Button>().Single(b => (string?)b.Content == content)
-            .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        Dispatcher.UIThread.RunJobs();
-    }
-
-    private static async Task WaitForStatusAsync(MainView view, string start)
-    {
-        for (var i = 0; i < 600 && Status(view)?.StartsWith(start) != true; i++)
-        {
-            await Task.Delay(50);
-            Dispatcher.UIThread.RunJobs();
-        }
-
-        Assert.StartsWith(start, Status(view));
-    }
-
     private async Task<MainView> OpenAsync(Control content, int width, int height, string name)
     {
         Directory.CreateDirectory(_dir);
@@ -66,15 +44,16 @@ public class ImageToolsTests
 
         var view = await ShowImagePanelAsync();
         Get<TextBox>(view, "ImageOpenPathTextBox").Text = path;
-        Click(view, "Open");
-        await WaitForStatusAsync(view, "Loaded image");
+        Press(view, "Image tools", "Open");
+        await Until(() => Status(view)?.StartsWith("Loaded image") == true, 30);
+        Dispatcher.UIThread.RunJobs();
         return view;
     }
 
     private static async Task<Bitmap> SaveAsync(MainView view)
     {
-        Click(view, "Save");
-        await WaitForStatusAsync(view, "Saved edited image");
+        Press(view, "Image tools", "Save");
+        await Until(() => Status(view)?.StartsWith("Saved edited image") == true, 30);
         return new Bitmap(Get<TextBox>(view, "ImageSavePathTextBox").Text!);
     }
 
@@ -85,11 +64,11 @@ public class ImageToolsTests
 
         Get<Slider>(view, "ImageResizeScaleSlider").Value = 50;
         Assert.Equal("50 %", Get<TextBlock>(view, "ImageResizeScaleValueTextBlock").Text);
-        Click(view, "Resize");
+        Press(view, "Image tools", "Resize");
         Assert.Equal("Resized canvas to 100 x 50.", Status(view));
 
         Get<TextBox>(view, "ImageSkewXDegreesTextBox").Text = "30";
-        Click(view, "Skew");
+        Press(view, "Image tools", "Skew");
         Assert.StartsWith("Applied skew", Status(view));
 
         using var saved = await SaveAsync(view);
@@ -104,8 +83,8 @@ public class ImageToolsTests
         var text = new TextBlock { Text = "HELLO WORLD", FontSize = 64, Foreground = Brushes.Black, Background = Brushes.White, Padding = new Thickness(20) };
         var view = await OpenAsync(text, 560, 130, "hello.png");
 
-        Click(view, "OCR");
-        await WaitForStatusAsync(view, "OCR finished");
+        Press(view, "Image tools", "OCR");
+        await Until(() => Status(view)?.StartsWith("OCR finished") == true, 30);
         Assert.Contains("HELLO WORLD", Get<TextBox>(view, "ImageOcrOutputTextBox").Text);
     }
 
@@ -115,7 +94,8 @@ public class ImageToolsTests
         var view = await ShowImagePanelAsync();
         Get<TextBox>(view, "ImageCodeInputTextBox").Text = "Ralvavel QR 42";
         Get<TextBox>(view, "ImageCodeModuleSizeTextBox").Text = "6";
-        Click(view, "QR code");
+        Press(view, "Image tools", "QR code");
+        Dispatcher.UIThread.RunJobs();
         Assert.StartsWith("Loaded image from the QR code", Status(view));
 
         Get<TextBox>(view, "ImageSavePathTextBox").Text = Path.Combine(_dir, "qr.png");
@@ -135,14 +115,14 @@ public class ImageToolsTests
     public async Task BadNumbersAreReported()
     {
         var view = await ShowImagePanelAsync();
-        Click(view, "New blank");
+        Press(view, "Image tools", "New blank");
         Get<TextBox>(view, "ImageStretchXPercentTextBox").Text = "wide";
-        Click(view, "Stretch");
+        Press(view, "Image tools", "Stretch");
         Assert.Equal("Stretch X and Y must be numbers (percent).", Status(view));
 
         Get<TextBox>(view, "ImageCodeInputTextBox").Text = "123";
         Get<TextBox>(view, "ImageCodeModuleSizeTextBox").Text = "big";
-        Click(view, "Barcode");
+        Press(view, "Image tools", "Barcode");
         Assert.Equal("Module size must be a whole number of pixels greater than zero.", Status(view));
     }
 }
