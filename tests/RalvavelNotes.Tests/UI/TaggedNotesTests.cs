@@ -1,8 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Interactivity;
-using Avalonia.LogicalTree;
-using Avalonia.Threading;
 using Ralvavel.Notes.Core;
 using Ralvavel.Notes.UI;
 using Ralvavel.Notes.UI.Views;
@@ -10,23 +7,8 @@ using Xunit;
 
 namespace RalvavelNotes.Tests.UI;
 
-public class TaggedNotesTests
+public class TaggedNotesTests : UiTest
 {
-    private static async Task WaitUntilAsync(Func<bool> condition)
-    {
-        for (var attempt = 0; attempt < 200 && !condition(); attempt++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(25);
-        }
-
-        Assert.True(condition());
-    }
-
-    private static void Click(MainView view, string caption) =>
-        view.GetLogicalDescendants().OfType<Button>().First(button => Equals(button.Content, caption))
-            .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-
     [AvaloniaFact]
     public async Task SavedNotesAreListedAndFilteredByTag()
     {
@@ -35,29 +17,29 @@ public class TaggedNotesTests
         new Window { Content = view }.Show();
         viewModel.OpenNotesEditorWindow();
         var storage = typeof(MainView).GetField("_storage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
-        await WaitUntilAsync(() => storage.GetValue(view) is not null);
+        await Until(() => storage.GetValue(view) is not null);
         var notes = view.FindControl<ListBox>("notesListBox")!;
         var tags = view.FindControl<ListBox>("tagListBox")!;
         var trip = "Trip " + Guid.NewGuid().ToString("N");
 
         foreach (var (title, tagText, body) in new[] { (trip, "travel, 2027", "Pack the tent"), ("Recipes " + trip, "food", "Soup") })
         {
-            Click(view, "New (Ctrl+N)");
+            Press(view, "Notes editor", "New (Ctrl+N)");
             view.FindControl<TextBox>("nameBox")!.Text = title;
             view.FindControl<TextBox>("tagsBox")!.Text = tagText;
             view.FindControl<TextBox>("contentBox")!.Text = body;
             view.FindControl<CheckBox>("encryptNoteCheckBox")!.IsChecked = true;
-            Click(view, "Save (Ctrl+S)");
-            await WaitUntilAsync(() => notes.Items.OfType<ListBoxItem>().Any(item => Equals(item.Content, title)));
+            Press(view, "Notes editor", "Save (Ctrl+S)");
+            await Until(() => notes.Items.OfType<ListBoxItem>().Any(item => Equals(item.Content, title)));
         }
 
         Assert.Contains(tags.Items.OfType<ListBoxItem>(), item => Equals(item.Content, "2027"));
         tags.SelectedItem = tags.Items.OfType<ListBoxItem>().First(item => Equals(item.Content, "travel"));
-        await WaitUntilAsync(() => notes.Items.Count == 1);
+        await Until(() => notes.Items.Count == 1);
 
         Assert.Equal(new object?[] { trip }, notes.Items.OfType<ListBoxItem>().Select(item => item.Content).ToArray());
         notes.SelectedItem = notes.Items.OfType<ListBoxItem>().First(item => Equals(item.Content, trip));
-        await WaitUntilAsync(() => view.FindControl<TextBox>("contentBox")!.Text == "Pack the tent");
+        await Until(() => view.FindControl<TextBox>("contentBox")!.Text == "Pack the tent");
         Assert.True(view.FindControl<TextBox>("contentBox")!.IsReadOnly);
     }
 
