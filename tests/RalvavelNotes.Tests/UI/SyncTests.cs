@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Ralvavel.Notes.Core.Models;
@@ -10,7 +8,7 @@ using Xunit;
 
 namespace RalvavelNotes.Tests.UI;
 
-public sealed class SyncTests : IDisposable
+public sealed class SyncTests : UiTest, IDisposable
 {
     private readonly string _root = Path.Combine(Path.GetTempPath(), "rn-sync-tests-" + Guid.NewGuid().ToString("N"));
     private Process? _site;
@@ -44,10 +42,7 @@ public sealed class SyncTests : IDisposable
     // Starts the stubs/SyncSite build that sits beside this test build (same configuration) on a free port.
     private async Task<string> StartSiteAsync(string keys)
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-        listener.Stop();
+        var url = $"http://127.0.0.1:{FreePort()}";
 
         var testBin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
         var configuration = testBin.Parent!.Name;
