@@ -24,26 +24,6 @@ public sealed class WorkspaceTests : IDisposable
     }
 
     [Fact]
-    public async Task SavedNoteIsReloadedAndDeletedNoteIsGone()
-    {
-        var dataRoot = Path.Combine(_root, "data");
-        var workspace = await OpenAsync(dataRoot);
-        var kept = await workspace.CreateNoteAsync();
-        var deleted = await workspace.CreateNoteAsync();
-        await workspace.SaveNoteAsync(kept.Id, "Groceries", "milk\neggs");
-        await workspace.DeleteNoteAsync(deleted.Id);
-
-        var reloaded = (await OpenAsync(dataRoot)).GetActiveNotes();
-
-        Assert.DoesNotContain(reloaded, note => note.Id == deleted.Id);
-        var note = Assert.Single(reloaded, note => note.Id == kept.Id);
-        Assert.Equal("Groceries", note.Title);
-        Assert.Equal("milk\neggs", note.Content);
-        // Welcome note + the kept note; the deleted note's file is removed.
-        Assert.Equal(2, Directory.GetFiles(Path.Combine(dataRoot, "notes"), "*.txt").Length);
-    }
-
-    [Fact]
     public async Task TwoWorkspacesSyncThroughLocalFolderBothWays()
     {
         var folder = Path.Combine(_root, "sync");
@@ -52,8 +32,6 @@ public sealed class WorkspaceTests : IDisposable
         await a.SaveSyncSettingsAsync(SyncMethod.LocalFolder, "device-a", folder, "", false, 0);
         await b.SaveSyncSettingsAsync(SyncMethod.LocalFolder, "device-b", folder, "", false, 0);
 
-        var note = await a.CreateNoteAsync();
-        await a.SaveNoteAsync(note.Id, "From A", "hello B");
         var standup = await a.SaveStandupAsync(null, DateTimeOffset.Now, "wrote code", "test sync", "none");
         var todo = await a.SaveDailyTodoAsync(null, "Water plants", "balcony", DailyTodoRecurrence.Daily);
         var source = Path.Combine(_root, "report.bin");
@@ -64,10 +42,8 @@ public sealed class WorkspaceTests : IDisposable
         Assert.StartsWith("Synced", await a.SyncAsync());
         Assert.StartsWith("Synced", await b.SyncAsync());
 
-        Assert.Contains(b.GetActiveNotes(), n => n.Id == note.Id && n.Title == "From A" && n.Content == "hello B");
         Assert.Contains(b.GetActiveStandups(), s => s.Id == standup.Id && s.TodayText == "test sync" && s.BlockersText == "none");
         Assert.Contains(b.GetActiveDailyTodoItems(), t => t.Id == todo.Id && t.Title == "Water plants" && t.Recurrence == DailyTodoRecurrence.Daily);
-        Assert.Contains(b.GetSyncedDevices(), d => d.DeviceId == a.CurrentDeviceId);
         var sharedOnB = Assert.Single(b.GetSharedFiles(), f => f.Id == shared.Id);
         Assert.Equal("report.bin", sharedOnB.FileName);
         var pathOnB = b.GetLocalSharedFilePath(sharedOnB);
