@@ -203,7 +203,7 @@ public partial class MainView : UserControl
     /// </summary>
     private void OnEditorNotesResizeDragDelta(object? sender, VectorEventArgs e)
     {
-        var available = ToolPanelsHost.Bounds.Height + ((Control)ToolPanelsHost.Parent!).Bounds.Height - ToolPanelsHost.Bounds.Height;
+        var available = ((Control)ToolPanelsHost.Parent!).Bounds.Height;
         ToolPanelsHost.Height = Math.Clamp(ToolPanelsHost.Height - e.Vector.Y, 120, Math.Max(120, available - 120));
     }
 
@@ -277,5 +277,19 @@ public partial class MainView : UserControl
         }
 
         e.Handled = true;
+    }
+
+    /// <summary>
+    /// A compiled command binding does not reach RefreshAwsProfilesAsync (it takes a parameter), so
+    /// the Refresh button calls it here.
+    /// </summary>
+    private async void OnAwsRefreshProfiles(object? sender, RoutedEventArgs e)
+    {
+        if (ViewModel is null)
+        {
+            return;
+        }
+
+        await ViewModel.RefreshAwsProfilesAsync();
     }
 }
