@@ -56,8 +56,8 @@ public class CameraTests : UiTest, IClassFixture<WebcamStandIn>
         await Until(() => vm.CameraStatus.StartsWith("Saved photo to", StringComparison.Ordinal), 30);
         Assert.Equal("video,640,480", Probe(vm.LastCapturedPhotoPath, "stream=codec_type,width,height"));
         var firstPhoto = vm.LastCapturedPhotoPath;
-        Press(view, "Capture photo");
-        await Until(() => vm.LastCapturedPhotoPath != firstPhoto, () => vm.CameraStatus);
+        Press(view, "Camera tools", "Capture photo");
+        await Until(() => vm.LastCapturedPhotoPath != firstPhoto, 30);
         Assert.True(File.Exists(firstPhoto) && File.Exists(vm.LastCapturedPhotoPath));
 
         vm.VideoResolution = "640x480";
