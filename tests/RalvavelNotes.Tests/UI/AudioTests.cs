@@ -83,6 +83,8 @@ public class AudioTests : UiTest
         var (view, vm) = await OpenAsync();
         vm.MorseCodeInput = "SOS";
         Press(view, "Audio tools", "Listen for Morse");
+        // The first three-second microphone snippet gets under way before the beeps start.
+        await Task.Delay(500);
         Press(view, "Audio tools", "Play Morse");
         Assert.Equal("... --- ...", vm.MorseCodeEncodedText);
         await Until(() => vm.MorseCodeDecodedText.Contains("SOS"), 30);
