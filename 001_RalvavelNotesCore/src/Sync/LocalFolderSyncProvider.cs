@@ -36,12 +36,12 @@ public sealed class LocalFolderSyncProvider : ISyncProvider
 
     public async Task PushAsync(WorkspaceSnapshot snapshot, SyncSettings settings, CancellationToken cancellationToken = default)
     {
-        var snapshotPath = SyncLayout.GetNotesSnapshotPath(GetSyncRoot(settings));
+        var syncRoot = GetSyncRoot(settings);
+        var snapshotPath = SyncLayout.GetNotesSnapshotPath(syncRoot);
         Directory.CreateDirectory(Path.GetDirectoryName(snapshotPath)!);
         await WriteExportAsync(snapshotPath, snapshot, cancellationToken);
 
         // Visible exports beside the snapshot; pull reads the snapshot only.
-        var syncRoot = GetSyncRoot(settings);
         var noteExportsDirectory = Directory.CreateDirectory(SyncLayout.GetNoteExportsDirectory(syncRoot)).FullName;
         foreach (var note in snapshot.Notes.Where(note => !note.DeletedUtc.HasValue))
         {
