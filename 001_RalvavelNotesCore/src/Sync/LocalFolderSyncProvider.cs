@@ -48,6 +48,13 @@ public sealed class LocalFolderSyncProvider : ISyncProvider
             await File.WriteAllTextAsync(Path.Combine(noteExportsDirectory, note.StorageFileName), LocalNoteStore.SerializeNoteFile(note.Title, note.Content), cancellationToken);
         }
 
+        // As in LocalNoteStore, each .txt that no live note names is removed, so deleted notes leave no export.
+        var liveFileNames = snapshot.Notes.Where(note => !note.DeletedUtc.HasValue).Select(note => note.StorageFileName).ToHashSet();
+        foreach (var filePath in Directory.EnumerateFiles(noteExportsDirectory, "*.txt").Where(path => !liveFileNames.Contains(Path.GetFileName(path))))
+        {
+            File.Delete(filePath);
+        }
+
         Directory.CreateDirectory(SyncLayout.GetDailyDirectory(syncRoot));
         Directory.CreateDirectory(SyncLayout.GetDevicesDirectory(syncRoot));
         await WriteExportAsync(SyncLayout.GetStandupsExportPath(syncRoot), snapshot.Standups, cancellationToken);

@@ -153,11 +153,21 @@ public sealed partial class MainViewModel
         }
 
         samples.Add(sample);
-        // The card is rebuilt so it shows the new reading count and this scan's signal.
+        // The card is rebuilt so it shows the new reading count and this scan's signal (none when the target was not seen).
         var index = FoxHuntTargets.IndexOf(target);
-        if (current is not null && index >= 0)
+        if (index >= 0)
         {
-            FoxHuntTargets[index] = BuildFoxHuntTarget(current);
+            FoxHuntTargets[index] = current is not null ? BuildFoxHuntTarget(current) : new FoxHuntTargetDisplayItem
+            {
+                LastSeenUtc = target.LastSeenUtc,
+                TargetId = target.TargetId,
+                DisplayName = target.DisplayName,
+                SourceText = target.SourceText,
+                HardwareAddressText = target.HardwareAddressText,
+                CurrentSignalText = $"Signal: {FormatSignalStrength(null, true)}",
+                DetailsText = target.DetailsText,
+                SampleCountText = $"Readings: {samples.Count}"
+            };
             SelectedFoxHuntTarget = FoxHuntTargets[index];
         }
 

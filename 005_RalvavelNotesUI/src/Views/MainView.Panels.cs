@@ -159,7 +159,8 @@ public partial class MainView : UserControl
 
     /// <summary>
     /// Applies color, background-color, font-size in px, font-family and font-weight; anything
-    /// else is ignored.
+    /// else, or a value the text block refuses (a size that is not a finite number above 0, a blank
+    /// family, a weight not above 0), is ignored.
     /// </summary>
     private static void ApplyPreviewCss(SelectableTextBlock textBlock, string property, string value)
     {
@@ -171,13 +172,13 @@ public partial class MainView : UserControl
             case "background-color" when Color.TryParse(value, out var background):
                 textBlock.Background = new SolidColorBrush(background);
                 break;
-            case "font-size" when value.EndsWith("px", StringComparison.OrdinalIgnoreCase) && double.TryParse(value[..^2], NumberStyles.Float, CultureInfo.InvariantCulture, out var size):
+            case "font-size" when value.EndsWith("px", StringComparison.OrdinalIgnoreCase) && double.TryParse(value[..^2], NumberStyles.Float, CultureInfo.InvariantCulture, out var size) && double.IsFinite(size) && size > 0:
                 textBlock.FontSize = size;
                 break;
-            case "font-family":
-                textBlock.FontFamily = new FontFamily(value.Replace("\"", string.Empty).Replace("'", string.Empty));
+            case "font-family" when value.Replace("\"", string.Empty).Replace("'", string.Empty) is var family && !string.IsNullOrWhiteSpace(family):
+                textBlock.FontFamily = new FontFamily(family);
                 break;
-            case "font-weight" when Enum.TryParse<FontWeight>(value, true, out var weight):
+            case "font-weight" when Enum.TryParse<FontWeight>(value, true, out var weight) && weight > 0:
                 textBlock.FontWeight = weight;
                 break;
         }

@@ -89,6 +89,11 @@ public sealed class SyncTests : UiTest, IDisposable
         Assert.Equal(2, second.SyncedDevices.Count);
         Assert.Contains(Directory.GetFiles(Path.Combine(folder, "notes", "files"), "*.txt"), path => File.ReadAllText(path).StartsWith("Folder note", StringComparison.Ordinal));
         Assert.All(new[] { "daily/standups.json", "daily/todos.json", "devices/synced-devices.json" }, path => Assert.True(File.Exists(Path.Combine(folder, path)), path));
+
+        second.SelectedNote = second.Notes.Single(note => note.Title == "Folder note");
+        await second.DeleteCurrentNoteAsync();
+        await second.SyncAsync();
+        Assert.DoesNotContain(Directory.GetFiles(Path.Combine(folder, "notes", "files"), "*.txt"), path => File.ReadAllText(path).StartsWith("Folder note", StringComparison.Ordinal));
     }
 
     [AvaloniaFact]
