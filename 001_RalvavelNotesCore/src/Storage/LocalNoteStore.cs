@@ -51,7 +51,7 @@ public sealed class LocalNoteStore
         Directory.CreateDirectory(_notesDirectoryPath);
         // Note files are written before workspace.json, so a failure here leaves the previous
         // workspace file in place.
-        await SaveNoteFilesAsync(state, cancellationToken);
+        await SaveNoteFilesAsync(state.Notes, _notesDirectoryPath, cancellationToken);
         await using var stream = File.Create(_workspaceFilePath);
         await JsonSerializer.SerializeAsync(stream, state, SerializerOptions, cancellationToken);
     }
@@ -80,13 +80,16 @@ public sealed class LocalNoteStore
         }
     }
 
-    private async Task SaveNoteFilesAsync(WorkspaceState state, CancellationToken cancellationToken)
+    /// <summary>
+    /// Writes each note's text file into the folder (the local sync folder's exports use it too).
+    /// </summary>
+    internal static async Task SaveNoteFilesAsync(List<Models.Note> notes, string notesDirectoryPath, CancellationToken cancellationToken)
     {
         // Case-insensitive so a stored name differing only in case from the file on disk is not
         // treated as stray and deleted.
         var expectedFileNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        foreach (var note in state.Notes)
+        foreach (var note in notes)
         {
             if (string.IsNullOrWhiteSpace(note.StorageFileName))
             {
@@ -94,7 +97,7 @@ public sealed class LocalNoteStore
             }
 
             expectedFileNames.Add(note.StorageFileName);
-            var notePath = GetNotePath(note.StorageFileName);
+            var notePath = Path.Combine(notesDirectoryPath, note.StorageFileName);
             // Soft-deleted notes keep their name in the expected set but lose their file.
             if (note.DeletedUtc.HasValue)
             {
@@ -112,7 +115,7 @@ public sealed class LocalNoteStore
 
         // Any .txt file not named by a note is deleted, including files placed there by hand;
         // other extensions are left alone.
-        foreach (var filePath in Directory.EnumerateFiles(_notesDirectoryPath, "*.txt"))
+        foreach (var filePath in Directory.EnumerateFiles(notesDirectoryPath, "*.txt"))
         {
             var fileName = Path.GetFileName(filePath);
             if (expectedFileNames.Contains(fileName))
@@ -130,7 +133,7 @@ public sealed class LocalNoteStore
     /// Format is title, blank line, content, e.g. "Plan" and "a\nb" give "Plan\n\na\nb"; empty
     /// content writes the title alone.
     /// </summary>
-    internal static string SerializeNoteFile(string title, string content)
+    private static string SerializeNoteFile(string title, string content)
     {
         var normalizedTitle = string.IsNullOrWhiteSpace(title) ? "Untitled note" : title.Trim();
         return string.IsNullOrWhiteSpace(content)

@@ -41,19 +41,10 @@ public sealed class LocalFolderSyncProvider : ISyncProvider
         Directory.CreateDirectory(Path.GetDirectoryName(snapshotPath)!);
         await WriteExportAsync(snapshotPath, snapshot, cancellationToken);
 
-        // Visible exports beside the snapshot; pull reads the snapshot only.
+        // Visible exports beside the snapshot, kept as LocalNoteStore keeps its own note files (a deleted
+        // note leaves no file); pull reads the snapshot only.
         var noteExportsDirectory = Directory.CreateDirectory(SyncLayout.GetNoteExportsDirectory(syncRoot)).FullName;
-        foreach (var note in snapshot.Notes.Where(note => !note.DeletedUtc.HasValue))
-        {
-            await File.WriteAllTextAsync(Path.Combine(noteExportsDirectory, note.StorageFileName), LocalNoteStore.SerializeNoteFile(note.Title, note.Content), cancellationToken);
-        }
-
-        // As in LocalNoteStore, each .txt that no live note names is removed, so deleted notes leave no export.
-        var liveFileNames = snapshot.Notes.Where(note => !note.DeletedUtc.HasValue).Select(note => note.StorageFileName).ToHashSet();
-        foreach (var filePath in Directory.EnumerateFiles(noteExportsDirectory, "*.txt").Where(path => !liveFileNames.Contains(Path.GetFileName(path))))
-        {
-            File.Delete(filePath);
-        }
+        await LocalNoteStore.SaveNoteFilesAsync(snapshot.Notes, noteExportsDirectory, cancellationToken);
 
         Directory.CreateDirectory(SyncLayout.GetDailyDirectory(syncRoot));
         Directory.CreateDirectory(SyncLayout.GetDevicesDirectory(syncRoot));
