@@ -5,7 +5,7 @@ namespace Ralvavel.Notes.UI.ViewModels;
 /// <summary>
 /// A display-only record; every text field defaults to empty, so missing values render blank.
 /// </summary>
-public sealed class FoxHuntTargetDisplayItem
+public sealed record FoxHuntTargetDisplayItem
 {
     public DateTimeOffset LastSeenUtc { get; init; }
 

@@ -157,17 +157,9 @@ public sealed partial class MainViewModel
         var index = FoxHuntTargets.IndexOf(target);
         if (index >= 0)
         {
-            FoxHuntTargets[index] = current is not null ? BuildFoxHuntTarget(current) : new FoxHuntTargetDisplayItem
-            {
-                LastSeenUtc = target.LastSeenUtc,
-                TargetId = target.TargetId,
-                DisplayName = target.DisplayName,
-                SourceText = target.SourceText,
-                HardwareAddressText = target.HardwareAddressText,
-                CurrentSignalText = $"Signal: {FormatSignalStrength(null, true)}",
-                DetailsText = target.DetailsText,
-                SampleCountText = $"Readings: {samples.Count}"
-            };
+            FoxHuntTargets[index] = current is not null
+                ? BuildFoxHuntTarget(current)
+                : target with { CurrentSignalText = $"Signal: {FormatSignalStrength(null, true)}", SampleCountText = $"Readings: {samples.Count}" };
             SelectedFoxHuntTarget = FoxHuntTargets[index];
         }
 
