@@ -197,9 +197,7 @@ public sealed class AwsProfileService
                 AccountId = parsedResult.AccountId,
                 Arn = parsedResult.Arn,
                 UserId = parsedResult.UserId,
-                Message = response.IsSuccessStatusCode
-                    ? $"Credentials are valid for account {parsedResult.AccountId}."
-                    : parsedResult.Message
+                Message = parsedResult.Message
             };
         }
         catch (HttpRequestException exception)
@@ -210,7 +208,7 @@ public sealed class AwsProfileService
                 Message = $"The AWS test could not reach STS: {exception.Message}"
             };
         }
-        catch (TaskCanceledException)
+        catch (TaskCanceledException) when (!cancellationToken.IsCancellationRequested)
         {
             return new AwsProfileTestResult
             {
@@ -773,7 +771,7 @@ public sealed class AwsProfileService
         {
             return new AwsJsonRequestResult(false, string.Empty, $"could not reach AWS Secrets Manager: {exception.Message}");
         }
-        catch (TaskCanceledException)
+        catch (TaskCanceledException) when (!cancellationToken.IsCancellationRequested)
         {
             return new AwsJsonRequestResult(false, string.Empty, "the AWS Secrets Manager request timed out.");
         }

@@ -60,7 +60,8 @@ public sealed class GeoToolsService
         var latitude1 = DegreesToRadians(first.Latitude);
         var latitude2 = DegreesToRadians(second.Latitude);
         var latitudeDelta = DegreesToRadians(second.Latitude - first.Latitude);
-        var longitudeDelta = DegreesToRadians(second.Longitude - first.Longitude);
+        // The longitude difference is taken the short way round, so 179.5 to -179.5 is 1 degree.
+        var longitudeDelta = DegreesToRadians(Math.IEEERemainder(second.Longitude - first.Longitude, 360.0));
 
         // Equirectangular approximation.
         var x = longitudeDelta * Math.Cos((latitude1 + latitude2) / 2.0);
@@ -210,8 +211,12 @@ public sealed class GeoToolsService
             throw new InvalidOperationException("UTM input also needs easting and northing values.");
         }
 
-        var easting = ParseDouble(tokens[index]);
-        var northing = ParseDouble(tokens[index + 1]);
+        if (!double.TryParse(tokens[index], NumberStyles.Float, CultureInfo.InvariantCulture, out var easting) ||
+            !double.TryParse(tokens[index + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out var northing))
+        {
+            throw new InvalidOperationException("UTM easting and northing must be numbers.");
+        }
+
         // A glued-on letter is a latitude band: N and later letters are northern, so "11S" is
         // northern. No letter at all also means northern. A separate token goes through
         // DetermineNorthernHemisphere instead.
@@ -383,13 +388,13 @@ public sealed class GeoToolsService
             ? (isLatitude ? 'N' : 'E')
             : (isLatitude ? 'S' : 'W');
 
-        // Degrees and minutes are floored on the absolute value, and the hemisphere letter carries
-        // the sign: −118.243683 gives 118 deg 14' 37.26" W.
-        var absolute = Math.Abs(value);
-        var degrees = Math.Floor(absolute);
-        var minutesFull = (absolute - degrees) * 60.0;
-        var minutes = Math.Floor(minutesFull);
-        var seconds = (minutesFull - minutes) * 60.0;
+        // The absolute value is rounded to the shown hundredth of a second first, so 34.05 gives
+        // 34 deg 03' 00" and not 02' 60". Degrees and minutes are then floored, and the hemisphere
+        // letter carries the sign: −118.243683 gives 118 deg 14' 37.26" W.
+        var totalSeconds = Math.Round(Math.Abs(value) * 3600.0, 2);
+        var degrees = Math.Floor(totalSeconds / 3600.0);
+        var minutes = Math.Floor((totalSeconds - (degrees * 3600.0)) / 60.0);
+        var seconds = totalSeconds - (degrees * 3600.0) - (minutes * 60.0);
 
         return FormattableString.Invariant($"{degrees:0} deg {minutes:00}' {seconds:00.##}\" {hemisphere}");
     }

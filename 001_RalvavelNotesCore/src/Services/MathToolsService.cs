@@ -106,7 +106,8 @@ public sealed class MathToolsService
                 continue;
             }
 
-            // Digits and dots are grouped into one token without checking its form here.
+            // Digits and dots are grouped into one token, which must read as a number: "1..2" is
+            // rejected here.
             if (char.IsDigit(current) || current == '.')
             {
                 var start = index;
@@ -116,7 +117,13 @@ public sealed class MathToolsService
                     index++;
                 }
 
-                tokens.Add(expression[start..index]);
+                var number = expression[start..index];
+                if (!double.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+                {
+                    throw new InvalidOperationException($"'{number}' is not a valid number.");
+                }
+
+                tokens.Add(number);
                 continue;
             }
 

@@ -39,7 +39,7 @@ public sealed class NetworkToolsService
 
     public async Task<string> LookupDnsAsync(string target, CancellationToken cancellationToken = default)
     {
-        var addresses = await Dns.GetHostAddressesAsync(target);
+        var addresses = await Dns.GetHostAddressesAsync(target, cancellationToken);
         var builder = new StringBuilder();
         builder.AppendLine("DNS Lookup");
         builder.AppendLine($"Target: {target}");
@@ -107,7 +107,7 @@ public sealed class NetworkToolsService
     {
         if (!IPAddress.TryParse(target, out var address))
         {
-            var addresses = await Dns.GetHostAddressesAsync(target);
+            var addresses = await Dns.GetHostAddressesAsync(target, cancellationToken);
             // A host name is first resolved forward, and the first IPv4 or IPv6 address is used
             // for the reverse query.
             address = addresses.FirstOrDefault(candidate => candidate.AddressFamily is AddressFamily.InterNetwork or AddressFamily.InterNetworkV6)
@@ -138,11 +138,12 @@ public sealed class NetworkToolsService
         using var client = new TcpClient();
         var connectTask = client.ConnectAsync(target, port);
         // Races the connect against a 5 second delay. If the delay wins, the socket is disposed
-        // with the connect still pending.
+        // with the connect still pending; a cancelled delay is reported as cancellation.
         var completedTask = await Task.WhenAny(connectTask, Task.Delay(5000, cancellationToken));
 
         if (completedTask != connectTask)
         {
+            cancellationToken.ThrowIfCancellationRequested();
             return $"TCP Port Check{Environment.NewLine}Target: {target}:{port}{Environment.NewLine}Status: Timed out after 5 seconds.";
         }
 
@@ -513,17 +514,11 @@ public sealed class NetworkToolsService
 
     private static bool TryGetLabelValue(string line, string label, out string value)
     {
-        // netsh pads labels with spaces before the colon. The prefix needs at least " :" right
-        // after the label, after trimming.
-        var prefix = label + " :";
-        if (!line.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
-        {
-            value = string.Empty;
-            return false;
-        }
-
-        value = line[prefix.Length..].Trim();
-        return true;
+        // netsh pads labels with any number of spaces before the colon, as in
+        // "Authentication          : WPA2-Personal". "Signal" does not match "Signal strength :".
+        var match = Regex.Match(line, "^" + Regex.Escape(label) + @"\s*:(.*)$", RegexOptions.IgnoreCase);
+        value = match.Success ? match.Groups[1].Value.Trim() : string.Empty;
+        return match.Success;
     }
 
     private static int? ParsePercent(string text)
@@ -614,11 +609,12 @@ public sealed class NetworkToolsService
             // the wait; the child still has to be stopped afterwards.
             var completedTask = await Task.WhenAny(waitTask, Task.Delay(timeoutMs, cancellationToken));
 
-            if (completedTask != waitTask)
+            if (completedTask != waitTask || cancellationToken.IsCancellationRequested)
             {
                 // Kills the whole tree so helpers spawned by the command don't keep running after
-                // the timeout.
+                // the timeout or a cancellation, which is then thrown to the caller.
                 TryKill(process);
+                cancellationToken.ThrowIfCancellationRequested();
                 return $"'{fileName}' timed out after {timeoutMs / 1000} seconds.";
             }
 

@@ -86,14 +86,10 @@ public sealed class TimeToolsService
         // Julian days start at noon, so the 0.5 shift moves the day boundary to midnight.
         var z = Math.Floor(julianDay + 0.5);
         var f = julianDay + 0.5 - z;
-        var a = z;
-        // From day number 2299161 onward the Gregorian leap-year correction applies; below it the
-        // result is a Julian-calendar date.
-        if (z >= 2299161)
-        {
-            var alpha = Math.Floor((z - 1867216.25) / 36524.25);
-            a = z + 1 + alpha - Math.Floor(alpha / 4);
-        }
+        // ToJulianDay counts on the proleptic Gregorian calendar, as DateTime does, so the
+        // Gregorian leap-year correction applies to every day number, before 1582 too.
+        var alpha = Math.Floor((z - 1867216.25) / 36524.25);
+        var a = z + 1 + alpha - Math.Floor(alpha / 4);
 
         var b = a + 1524;
         var c = Math.Floor((b - 122.1) / 365.25);

@@ -164,9 +164,10 @@ public sealed class RalvavelUtilitiesSiteSyncProvider : ISyncProvider
                 return messageElement.GetString();
             }
         }
-        catch (JsonException)
+        catch (Exception exception) when (exception is JsonException or InvalidOperationException)
         {
-            // Use the raw body fallback below.
+            // Use the raw body fallback below. InvalidOperationException comes from a root that
+            // is not an object or a "message" that is not a string.
         }
 
         // A body that is not JSON, or JSON with no "message" property, is returned trimmed as the

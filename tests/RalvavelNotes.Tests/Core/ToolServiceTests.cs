@@ -18,6 +18,7 @@ public sealed class ToolServiceTests
     [InlineData("1 / 0", "Division by zero")]
     [InlineData("2 $ 3", "Unsupported character")]
     [InlineData("foo(2)", "Unsupported function")]
+    [InlineData("3 + 1..2", "'1..2' is not a valid number")]
     public void MathRejectsBadExpressions(string expression, string message)
     {
         var error = Assert.Throws<InvalidOperationException>(() => new MathToolsService().EvaluateExpression(expression));
@@ -31,6 +32,9 @@ public sealed class ToolServiceTests
 
         Assert.Equal(new DateTimeOffset(2026, 3, 29, 14, 30, 0, TimeSpan.Zero), time.ParseDateTime("2026-03-29 14:30:00", assumeUtc: true));
         Assert.Equal("2 days | 48 hours | 2880 minutes | 172800 seconds", time.FormatDuration(TimeSpan.FromHours(-48)));
+        // Julian day numbers before the 1582 reform read back as the same (proleptic Gregorian) date.
+        var early = new DateTimeOffset(1500, 3, 1, 6, 0, 0, TimeSpan.Zero);
+        Assert.Equal(early, time.FromJulianDay(time.ToJulianDay(early)));
     }
 
     [Fact]
@@ -58,6 +62,12 @@ public sealed class ToolServiceTests
         Assert.Equal(-118.243683, utm.Longitude, 6);
         // A separate "S" token means the southern hemisphere.
         Assert.True(geo.ParseCoordinate("33 S 500000 6000000", GeoCoordinateFormat.Utm).Latitude < -36);
+
+        // 34.05 is 34 deg 3', even where floating error puts it just under the minute.
+        Assert.Equal("34 deg 03' 00\" N, 118 deg 15' 00\" W", geo.ConvertCoordinate(new GeoCoordinate(34.05, -118.25)).DegreesMinutesSecondsText);
+        // One degree apart across the 180th meridian.
+        var across = geo.CalculateDistances(new GeoCoordinate(0, 179.5), new GeoCoordinate(0, -179.5));
+        Assert.Equal(across.CurvedDistanceMeters, across.RawDistanceMeters, 3);
     }
 
     [Theory]
@@ -65,6 +75,7 @@ public sealed class ToolServiceTests
     [InlineData("95, 10", GeoCoordinateFormat.DecimalDegrees, "Latitude must be between")]
     [InlineData("12 34 56", GeoCoordinateFormat.DegreesMinutesSeconds, "Enter DMS coordinates")]
     [InlineData("61 500000 4000000", GeoCoordinateFormat.Utm, "zone must be between 1 and 60")]
+    [InlineData("11S abc 3762155", GeoCoordinateFormat.Utm, "easting and northing must be numbers")]
     public void GeoRejectsBadCoordinates(string text, GeoCoordinateFormat format, string message)
     {
         var error = Assert.Throws<InvalidOperationException>(() => new GeoToolsService().ParseCoordinate(text, format));
