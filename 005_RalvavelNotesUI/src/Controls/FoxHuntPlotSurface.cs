@@ -128,9 +128,10 @@ public sealed class FoxHuntPlotSurface : Control
                 {
                     streamContext.LineTo(MapPoint(samples[index].Latitude, samples[index].Longitude));
                 }
-
-                context.DrawGeometry(null, TrailPen, geometry);
             }
+
+            // The geometry is drawn once its context is disposed, which commits the figure.
+            context.DrawGeometry(null, TrailPen, geometry);
         }
 
         for (var index = 0; index < samples.Count; index++)
@@ -235,6 +236,7 @@ public sealed class FoxHuntPlotSurface : Control
         var xRadius = (meters / longitudeSpan) * Math.Max(1.0, bounds.Width - 40.0);
         var yRadius = (meters / latitudeSpan) * Math.Max(1.0, bounds.Height - 40.0);
         var radius = Math.Max(xRadius, yRadius);
-        return Math.Clamp(radius, 8.0, Math.Min(bounds.Width, bounds.Height) / 2.4);
+        // The ceiling never falls below the 8 px floor, so a surface under about 19 px still draws.
+        return Math.Clamp(radius, 8.0, Math.Max(8.0, Math.Min(bounds.Width, bounds.Height) / 2.4));
     }
 }

@@ -210,11 +210,17 @@ public sealed class ImageEditorSurface : Control
             return "Load or create an image before skewing.";
         }
 
-        // Skew is only rejected when both angles are effectively zero. One non-zero axis is
-        // enough.
+        // The zero check rejects only when both angles are effectively zero. One non-zero axis
+        // is enough.
         if (Math.Abs(horizontalDegrees) + Math.Abs(verticalDegrees) < 0.001)
         {
             return "Enter a skew amount other than 0 degrees.";
+        }
+
+        // Near 90 degrees the shear reach grows without bound, and at 90 there is no image left.
+        if (Math.Abs(horizontalDegrees) > 89 || Math.Abs(verticalDegrees) > 89)
+        {
+            return "Skew angles must be between -89 and 89 degrees.";
         }
 
         // Annotations are rendered into the composite, so the skew bakes them into pixels.
@@ -357,7 +363,7 @@ public sealed class ImageEditorSurface : Control
 
         try
         {
-            var bitmap = new RenderTargetBitmap(
+            using var bitmap = new RenderTargetBitmap(
                 new PixelSize(CanvasPixelWidth, CanvasPixelHeight),
                 new Vector(96, 96));
 

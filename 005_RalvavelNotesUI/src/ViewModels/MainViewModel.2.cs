@@ -583,6 +583,8 @@ public sealed partial class MainViewModel : ObservableObject
         IsFileToolsWindowOpen = false;
         IsAudioToolsWindowOpen = false;
         IsMathToolsWindowOpen = false;
+        IsAnagramWindowOpen = false;
+        IsScrabbleWindowOpen = false;
         IsQaToolsWindowOpen = false;
         IsDailyToolsWindowOpen = false;
         IsCameraToolsWindowOpen = true;

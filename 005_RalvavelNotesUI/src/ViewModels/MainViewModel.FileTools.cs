@@ -80,13 +80,14 @@ public sealed partial class MainViewModel
         IsCameraToolsWindowOpen = false;
         IsAudioToolsWindowOpen = false;
         IsMathToolsWindowOpen = false;
+        IsAnagramWindowOpen = false;
+        IsScrabbleWindowOpen = false;
         IsQaToolsWindowOpen = false;
         IsDailyToolsWindowOpen = false;
         IsFileToolsWindowOpen = true;
         // The browser keeps its folder between openings. It falls back to the initial path only
         // when that folder no longer exists.
         RefreshFileBrowserLocations();
-        // Unlike the daily tools window, this one does not close the anagram or scrabble windows.
         if (!Directory.Exists(FileBrowserPath))
         {
             var initialPath = ResolveInitialFileBrowserPath();

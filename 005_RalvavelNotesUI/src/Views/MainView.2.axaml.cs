@@ -386,7 +386,7 @@ namespace Ralvavel.Notes.UI.Views
             {
                 _microphoneAudioPreviewTimer.Stop();
                 ClearAudioAnalysis(MicrophoneAudioSurface, MicrophoneAudioPeakText, "Microphone preview is not running.");
-                if (ViewModel is not null)
+                if (ViewModel is not null && !ViewModel.IsMicrophoneAudioRecording)
                     ViewModel.MicrophoneAudioStatus = "Enable microphone preview or start recording to begin.";
             }
 
@@ -399,7 +399,7 @@ namespace Ralvavel.Notes.UI.Views
             {
                 _systemAudioPreviewTimer.Stop();
                 ClearAudioAnalysis(SystemAudioSurface, SystemAudioPeakText, "System audio preview is not running.");
-                if (ViewModel is not null)
+                if (ViewModel is not null && !ViewModel.IsSystemAudioRecording)
                     ViewModel.SystemAudioStatus = "Enable system audio preview or start recording to begin.";
             }
 
@@ -459,8 +459,13 @@ namespace Ralvavel.Notes.UI.Views
                 return;
 
             // The status message is written even on failure, so capture errors are visible.
-            // Analysis runs only on success.
+            // Analysis runs only on success. A live preview stopped during the capture stays cleared.
+            var previewTimer = kind == AudioCaptureKind.Microphone ? _microphoneAudioPreviewTimer : _systemAudioPreviewTimer;
+            var wasPreviewing = previewTimer.IsEnabled;
             var result = await _audioTools.CapturePreviewAsync(kind);
+            if (wasPreviewing && !previewTimer.IsEnabled)
+                return;
+
             if (kind == AudioCaptureKind.Microphone)
                 ViewModel.MicrophoneAudioStatus = result.Message;
             else
@@ -477,7 +482,10 @@ namespace Ralvavel.Notes.UI.Views
             if (ViewModel is null)
                 return;
 
+            var wasPreviewing = _noiseCancellationPreviewTimer.IsEnabled;
             var result = await _audioTools.CapturePreviewAsync(AudioCaptureKind.Microphone);
+            if (wasPreviewing && !_noiseCancellationPreviewTimer.IsEnabled)
+                return;
 
             if (!result.IsSuccess)
             {

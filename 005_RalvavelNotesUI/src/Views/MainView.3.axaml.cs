@@ -619,7 +619,13 @@ public partial class MainView : UserControl
     private void OnCloseTimeTools(object? sender, RoutedEventArgs e)
     {
         // Both timers stop and both running anchors clear on close, but _timerElapsed and
-        // _countdownRemaining are kept, so reopening shows the paused values rather than zero.
+        // _countdownRemaining are kept, so reopening shows the paused values rather than zero. The
+        // running stopwatch segment is folded in first, as Pause does.
+        if (_timerStartedUtc is not null)
+        {
+            _timerElapsed += DateTimeOffset.UtcNow - _timerStartedUtc.Value;
+        }
+
         _timerStopwatchTimer.Stop();
         _countdownTimer.Stop();
         _timerStartedUtc = null;
@@ -696,10 +702,8 @@ public partial class MainView : UserControl
     {
         if (_countdownEndsUtc is not null)
         {
-            // Duration() makes the remaining time non-negative even if the end time has already
-            // passed, so a countdown paused after it expires keeps the overshoot as a positive
-            // remainder instead of going negative.
-            _countdownRemaining = (_countdownEndsUtc.Value - DateTimeOffset.UtcNow).Duration();
+            // A countdown paused after its end time has passed keeps zero, not the overshoot.
+            _countdownRemaining = TimeSpan.FromTicks(Math.Max(0, (_countdownEndsUtc.Value - DateTimeOffset.UtcNow).Ticks));
             _countdownEndsUtc = null;
         }
 

@@ -67,6 +67,9 @@ public class ImageToolsTests : UiTest
         Press(view, "Image tools", "Resize");
         Assert.Equal("Resized canvas to 100 x 50.", Status(view));
 
+        Get<TextBox>(view, "ImageSkewXDegreesTextBox").Text = "90";
+        Press(view, "Image tools", "Skew");
+        Assert.Equal("Skew angles must be between -89 and 89 degrees.", Status(view));
         Get<TextBox>(view, "ImageSkewXDegreesTextBox").Text = "30";
         Press(view, "Image tools", "Skew");
         Assert.StartsWith("Applied skew", Status(view));

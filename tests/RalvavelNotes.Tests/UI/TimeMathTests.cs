@@ -42,6 +42,12 @@ public sealed class TimeMathTests : UiTest
         await Until(() => display.Text == "00:00:01");
         Press(_view, "Time tools", "Pause");
         Assert.Equal("00:00:01", display.Text);
+        // Closing the panel while the stopwatch runs keeps the time run since the last Start.
+        Press(_view, "Time tools", "Start");
+        await Until(() => display.Text == "00:00:02");
+        Press(_view, "Time tools", "Close");
+        Press(_view, "", "Time");
+        Assert.Equal("00:00:02", display.Text);
 
         Box("TimeCountdownSecondsTextBox", "1");
         var countdown = C<TextBlock>("TimeCountdownDisplayTextBlock");
@@ -142,5 +148,7 @@ public sealed class TimeMathTests : UiTest
         Assert.True(vm.IsAnagramWindowOpen);
         Press(_view, "Anagram helper", "Find words");
         Assert.Contains("silent", vm.AnagramResults);
+        vm.OpenCameraToolsWindow();
+        Assert.False(vm.IsAnagramWindowOpen);
     }
 }
