@@ -44,7 +44,7 @@ public sealed class FoxHuntService
         var estimatedLongitude = weightedSamples.Sum(sample => sample.Sample.Longitude * sample.Weight) / totalWeight;
         var estimateCoordinate = new GeoCoordinate(estimatedLatitude, estimatedLongitude);
 
-        var distanceHintValues = ordered
+        var distancesToEstimate = ordered
             .Select(sample => _geoTools.CalculateDistances(new GeoCoordinate(sample.Latitude, sample.Longitude), estimateCoordinate).CurvedDistanceMeters)
             .ToList();
 
@@ -69,7 +69,7 @@ public sealed class FoxHuntService
             : ordered.Count(sample => !string.IsNullOrWhiteSpace(sample.Direction))
                 / (double)ordered.Count;
 
-        var headingBuckets = ordered
+        var signalStrengths = ordered
             .Where(sample => sample.SignalStrengthPercent.HasValue)
             .Select(sample => sample.SignalStrengthPercent!.Value)
             .DefaultIfEmpty(strongestSignal)
@@ -77,24 +77,24 @@ public sealed class FoxHuntService
 
         // The spread of signal strengths is scaled so a 35-point gap or more counts fully; fewer
         // than two strengths count as 0.2.
-        var directionSpread = headingBuckets.Count < 2
+        var signalStrengthSpread = signalStrengths.Count < 2
             ? 0.2
             : Math.Clamp(
-                (headingBuckets.Max() - headingBuckets.Min()) / 35d,
+                (signalStrengths.Max() - signalStrengths.Min()) / 35d,
                 0,
                 1);
 
         // Six or more readings max out this term.
-        var repeatedReadingSignal = Math.Clamp(ordered.Count / 6d, 0, 1);
-        var proximityClue = distanceHintValues.Count < 2
+        var readingCountScore = Math.Clamp(ordered.Count / 6d, 0, 1);
+        var proximityClue = distancesToEstimate.Count < 2
             ? 0.15
-            : Math.Clamp(distanceHintValues.Max() / 120d, 0, 1);
+            : Math.Clamp(distancesToEstimate.Max() / 120d, 0, 1);
 
         // The weights add up to 1, so the sum stays in 0..1 before scaling to a percent.
         var weightedConfidence =
-            0.42 * repeatedReadingSignal +
+            0.42 * readingCountScore +
             0.26 * directionalAverage +
-            0.17 * directionSpread +
+            0.17 * signalStrengthSpread +
             0.15 * proximityClue;
 
         // A single unheaded reading at distance 0 scores 0.42/6 + 0.034 + 0.0225 = about 12.6,

@@ -9,7 +9,7 @@ namespace Ralvavel.Notes.Core.Services;
 /// </summary>
 public sealed class GeoToolsService
 {
-    private const double Wgs84MajorAxis = 6378137.0;
+    private const double Wgs84SemiMajorAxis = 6378137.0;
     private const double Wgs84Flattening = 1.0 / 298.257223563;
     private const double UtmScaleFactor = 0.9996;
     private const double MeanEarthRadiusMeters = 6371008.8;
@@ -76,9 +76,9 @@ public sealed class GeoToolsService
         var earthDiameter = MeanEarthRadiusMeters * 2.0;
         // Asin is defined only up to 1. Rounding can push sqrt(a) just past 1 for near-antipodal
         // points, so it is clamped to keep the result from becoming NaN.
-        var globalDistance = earthDiameter * Math.Asin(Math.Min(1.0, Math.Sqrt(a)));
+        var greatCircleDistance = earthDiameter * Math.Asin(Math.Min(1.0, Math.Sqrt(a)));
 
-        return new GeoDistanceResult(flatDistance, globalDistance);
+        return new GeoDistanceResult(flatDistance, greatCircleDistance);
     }
 
     private static GeoCoordinate ParseDecimalDegrees(string text)
@@ -265,7 +265,7 @@ public sealed class GeoToolsService
         // Central meridian of the zone: zone 11 gives (10 × 6) − 180 + 3 = −117°.
         var centralMeridian = DegreesToRadians(((zoneNumber - 1) * 6) - 180 + 3);
         var m = y / UtmScaleFactor;
-        var mu = m / (Wgs84MajorAxis * (1 - (Wgs84EccentricitySquared / 4.0) - (3.0 * Math.Pow(Wgs84EccentricitySquared, 2.0) / 64.0) - (5.0 * Math.Pow(Wgs84EccentricitySquared, 3.0) / 256.0)));
+        var mu = m / (Wgs84SemiMajorAxis * (1 - (Wgs84EccentricitySquared / 4.0) - (3.0 * Math.Pow(Wgs84EccentricitySquared, 2.0) / 64.0) - (5.0 * Math.Pow(Wgs84EccentricitySquared, 3.0) / 256.0)));
         var e1 = (1 - Math.Sqrt(1 - Wgs84EccentricitySquared)) / (1 + Math.Sqrt(1 - Wgs84EccentricitySquared));
 
         // Footprint latitude: the latitude whose meridian arc length equals y, recovered from the
@@ -280,8 +280,8 @@ public sealed class GeoToolsService
         var cosFoot = Math.Cos(footprintLatitude);
         var tanFoot = Math.Tan(footprintLatitude);
 
-        var n1 = Wgs84MajorAxis / Math.Sqrt(1 - (Wgs84EccentricitySquared * sinFoot * sinFoot));
-        var r1 = Wgs84MajorAxis * (1 - Wgs84EccentricitySquared) / Math.Pow(1 - (Wgs84EccentricitySquared * sinFoot * sinFoot), 1.5);
+        var n1 = Wgs84SemiMajorAxis / Math.Sqrt(1 - (Wgs84EccentricitySquared * sinFoot * sinFoot));
+        var r1 = Wgs84SemiMajorAxis * (1 - Wgs84EccentricitySquared) / Math.Pow(1 - (Wgs84EccentricitySquared * sinFoot * sinFoot), 1.5);
         var t1 = tanFoot * tanFoot;
         var c1 = Wgs84EccentricityPrimeSquared * cosFoot * cosFoot;
         var d = x / (n1 * UtmScaleFactor);
@@ -317,13 +317,13 @@ public sealed class GeoToolsService
         var cosLatitude = Math.Cos(latitude);
         var tanLatitude = Math.Tan(latitude);
 
-        var n = Wgs84MajorAxis / Math.Sqrt(1 - (Wgs84EccentricitySquared * sinLatitude * sinLatitude));
+        var n = Wgs84SemiMajorAxis / Math.Sqrt(1 - (Wgs84EccentricitySquared * sinLatitude * sinLatitude));
         var t = tanLatitude * tanLatitude;
         var c = Wgs84EccentricityPrimeSquared * cosLatitude * cosLatitude;
         var a = cosLatitude * (longitude - meridian);
 
         // m is the meridian arc length from the equator to this latitude.
-        var m = Wgs84MajorAxis * (
+        var m = Wgs84SemiMajorAxis * (
             ((1 - (Wgs84EccentricitySquared / 4.0) - (3.0 * Math.Pow(Wgs84EccentricitySquared, 2.0) / 64.0) - (5.0 * Math.Pow(Wgs84EccentricitySquared, 3.0) / 256.0)) * latitude) -
             (((3.0 * Wgs84EccentricitySquared / 8.0) + (3.0 * Math.Pow(Wgs84EccentricitySquared, 2.0) / 32.0) + (45.0 * Math.Pow(Wgs84EccentricitySquared, 3.0) / 1024.0)) * Math.Sin(2.0 * latitude)) +
             (((15.0 * Math.Pow(Wgs84EccentricitySquared, 2.0) / 256.0) + (45.0 * Math.Pow(Wgs84EccentricitySquared, 3.0) / 1024.0)) * Math.Sin(4.0 * latitude)) -

@@ -39,10 +39,9 @@ public sealed class LocalNoteStore
 
         await using var stream = File.OpenRead(_workspaceFilePath);
         // A JSON null document yields null here and is treated like a missing workspace.
-        var state = await JsonSerializer.DeserializeAsync<WorkspaceState>(stream, SerializerOptions, cancellationToken);
-        var resolvedState = state ?? new WorkspaceState();
-        await PopulateNoteContentsAsync(resolvedState, cancellationToken);
-        return resolvedState;
+        var state = await JsonSerializer.DeserializeAsync<WorkspaceState>(stream, SerializerOptions, cancellationToken) ?? new WorkspaceState();
+        await PopulateNoteContentsAsync(state, cancellationToken);
+        return state;
     }
 
     public async Task SaveAsync(WorkspaceState state, CancellationToken cancellationToken = default)
