@@ -1,7 +1,0 @@
-using Avalonia.Controls;
-
-namespace Ralvavel.Notes.UI.Views;
-
-public partial class MainView : UserControl
-{
-}
