@@ -7,7 +7,7 @@ public sealed class FoxHuntReadingDisplayItem
     /// <summary>
     /// The raw timestamp is kept next to the preformatted text fields.
     /// </summary>
-    public DateTimeOffset CapturedUtc { get; init; }
+    public DateTimeOffset CapturedAt { get; init; }
 
     public string CoordinateText { get; init; } = string.Empty;
 

@@ -7,7 +7,7 @@ namespace Ralvavel.Notes.UI.ViewModels;
 /// </summary>
 public sealed record FoxHuntTargetDisplayItem
 {
-    public DateTimeOffset LastSeenUtc { get; init; }
+    public DateTimeOffset LastSeen { get; init; }
 
     public string TargetId { get; init; } = string.Empty;
 

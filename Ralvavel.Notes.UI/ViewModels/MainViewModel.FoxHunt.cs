@@ -211,7 +211,7 @@ public sealed partial class MainViewModel
 
     private FoxHuntTargetDisplayItem BuildFoxHuntTarget(FoxHuntTargetCandidate target) => new()
     {
-        LastSeenUtc = target.LastSeenUtc.ToLocalTime(),
+        LastSeen = target.LastSeenUtc.ToLocalTime(),
         TargetId = target.TargetId,
         DisplayName = string.IsNullOrWhiteSpace(target.DisplayName) ? target.HardwareAddress : target.DisplayName,
         SourceText = target.SourceKind == FoxHuntSourceKind.Bluetooth ? "Bluetooth" : "Wi-Fi",
@@ -231,7 +231,7 @@ public sealed partial class MainViewModel
         {
             FoxHuntReadings.Add(new FoxHuntReadingDisplayItem
             {
-                CapturedUtc = sample.CapturedUtc.ToLocalTime(),
+                CapturedAt = sample.CapturedUtc.ToLocalTime(),
                 CoordinateText = FormatCoordinates(sample.Latitude, sample.Longitude),
                 SignalText = $"Signal: {FormatSignalStrength(sample.SignalStrengthPercent, true)}"
             });

@@ -198,7 +198,7 @@ public sealed partial class MainViewModel
     public void OpenNearbyDevicesWindow()
     {
         CloseToolWindows();
-        RefreshFromLatestLocalId();
+        RefreshNearbyDevices();
         IsNearbyDevicesWindowOpen = true;
     }
 
@@ -278,10 +278,10 @@ public sealed partial class MainViewModel
             SyncedDevices.Add(new SyncedDeviceDisplayItem
             {
                 DeviceName = device.DeviceName,
-                DataFolder = device.Platform,
+                Platform = device.Platform,
                 IsFromThisDevice = device.DeviceId == _workspace.CurrentDeviceId,
                 DeviceFirstSeen = device.FirstSeenUtc.LocalDateTime,
-                DeviceUpdatedAt = device.LastSeenUtc.LocalDateTime,
+                DeviceLastSeen = device.LastSeenUtc.LocalDateTime,
                 DeviceIpAddress = device.IpAddress,
                 DeviceUsername = device.UserAccount,
                 DeviceGpsCoordinates = device.LastKnownCoordinates,

@@ -34,74 +34,74 @@ namespace Ralvavel.Notes.UI.ViewModels
             set => SetProperty(ref _localUserId, value);
         }
 
-        private string _secureSignal = "Unknown";
-        public string SecureSignal
+        private string _localSignal = "Unknown";
+        public string LocalSignal
         {
-            get => _secureSignal;
-            set => SetProperty(ref _secureSignal, value);
+            get => _localSignal;
+            set => SetProperty(ref _localSignal, value);
         }
 
-        private string _bestSecureDeviceId = "None";
-        public string BestSecureDeviceId
+        private string _bestDeviceId = "None";
+        public string BestDeviceId
         {
-            get => _bestSecureDeviceId;
-            set => SetProperty(ref _bestSecureDeviceId, value);
+            get => _bestDeviceId;
+            set => SetProperty(ref _bestDeviceId, value);
         }
 
-        private string _bestSecureSignal = "Unknown";
-        public string BestSecureSignal
+        private string _bestDeviceSignal = "Unknown";
+        public string BestDeviceSignal
         {
-            get => _bestSecureSignal;
-            set => SetProperty(ref _bestSecureSignal, value);
+            get => _bestDeviceSignal;
+            set => SetProperty(ref _bestDeviceSignal, value);
         }
 
-        private string _bestSecureAddress = "--";
-        public string BestSecureAddress
+        private string _bestDeviceAddress = "--";
+        public string BestDeviceAddress
         {
-            get => _bestSecureAddress;
-            set => SetProperty(ref _bestSecureAddress, value);
+            get => _bestDeviceAddress;
+            set => SetProperty(ref _bestDeviceAddress, value);
         }
 
-        private string _bestSecureTimeFirstSeen = "--";
-        public string BestSecureTimeFirstSeen
+        private string _bestDeviceTimeFirstSeen = "--";
+        public string BestDeviceTimeFirstSeen
         {
-            get => _bestSecureTimeFirstSeen;
-            set => SetProperty(ref _bestSecureTimeFirstSeen, value);
+            get => _bestDeviceTimeFirstSeen;
+            set => SetProperty(ref _bestDeviceTimeFirstSeen, value);
         }
 
-        private string _bestSecureTimeLastSeen = "--";
-        public string BestSecureTimeLastSeen
+        private string _bestDeviceTimeLastSeen = "--";
+        public string BestDeviceTimeLastSeen
         {
-            get => _bestSecureTimeLastSeen;
-            set => SetProperty(ref _bestSecureTimeLastSeen, value);
+            get => _bestDeviceTimeLastSeen;
+            set => SetProperty(ref _bestDeviceTimeLastSeen, value);
         }
 
-        private string _bestSecureChannel = "--";
-        public string BestSecureChannel
+        private string _bestDeviceChannel = "--";
+        public string BestDeviceChannel
         {
-            get => _bestSecureChannel;
-            set => SetProperty(ref _bestSecureChannel, value);
+            get => _bestDeviceChannel;
+            set => SetProperty(ref _bestDeviceChannel, value);
         }
 
-        private string _bestSecureSecurity = "--";
-        public string BestSecureSecurity
+        private string _bestDeviceSecurity = "--";
+        public string BestDeviceSecurity
         {
-            get => _bestSecureSecurity;
-            set => SetProperty(ref _bestSecureSecurity, value);
+            get => _bestDeviceSecurity;
+            set => SetProperty(ref _bestDeviceSecurity, value);
         }
 
-        private string _bestSecureDetectedCoordinates = "--";
-        public string BestSecureDetectedCoordinates
+        private string _bestDeviceDetectedCoordinates = "--";
+        public string BestDeviceDetectedCoordinates
         {
-            get => _bestSecureDetectedCoordinates;
-            set => SetProperty(ref _bestSecureDetectedCoordinates, value);
+            get => _bestDeviceDetectedCoordinates;
+            set => SetProperty(ref _bestDeviceDetectedCoordinates, value);
         }
 
-        private string _bestSecureRawPayload = "--";
-        public string BestSecureRawPayload
+        private string _bestDeviceRawPayload = "--";
+        public string BestDeviceRawPayload
         {
-            get => _bestSecureRawPayload;
-            set => SetProperty(ref _bestSecureRawPayload, value);
+            get => _bestDeviceRawPayload;
+            set => SetProperty(ref _bestDeviceRawPayload, value);
         }
 
         private string _chatStatus = "Disconnected";
@@ -223,22 +223,22 @@ namespace Ralvavel.Notes.UI.ViewModels
             new ObservableCollection<DetectedMarkerListItemModel>();
 
         /// <summary>
-        /// Each localizer maps the current selection's device id to a device id to select. The
-        /// first non-null localizer whose result is not "None" (any casing) wins, and the loop
+        /// Each resolver maps the current selection's device id to a device id to select. The
+        /// first non-null resolver whose result is not "None" (any casing) wins, and the loop
         /// stops there; a null result counts as "None". If none qualifies, the selection is left as
         /// it was.
         /// </summary>
-        public void UpdateFromDetectedMarkers(params Func<string, string>[] localizers)
+        public void UpdateFromDetectedMarkers(params Func<string, string>[] deviceIdResolvers)
         {
             List<BleObservedDevice> snapshot = _bleSignalService.GetObservedDevicesSnapshot();
             string currentSelectedDeviceId = SelectedDetectedMarker?.DeviceId;
 
-            foreach (var localizer in localizers)
+            foreach (var resolver in deviceIdResolvers)
             {
-                if (localizer == null)
+                if (resolver == null)
                     continue;
 
-                string selectedDeviceId = localizer(currentSelectedDeviceId) ?? "None";
+                string selectedDeviceId = resolver(currentSelectedDeviceId) ?? "None";
                 if (!string.Equals(selectedDeviceId, "None", StringComparison.OrdinalIgnoreCase))
                 {
                     // An existing marker with the same id (case-insensitive) is reused. Otherwise
@@ -380,12 +380,11 @@ namespace Ralvavel.Notes.UI.ViewModels
                 ));
             }
 
-            DetectedMarkerListItemModel? selectedMarker = DetectedMarkers.FirstOrDefault(item => string.Equals(
+            SelectedDetectedMarker = DetectedMarkers.FirstOrDefault(item => string.Equals(
                 item.DeviceId,
                 preferredSelectedDeviceId,
                 StringComparison.OrdinalIgnoreCase
-            ));
-            SelectedDetectedMarker = selectedMarker ?? DetectedMarkers.FirstOrDefault();
+            )) ?? DetectedMarkers.FirstOrDefault();
         }
 
         /// <summary>
@@ -393,54 +392,54 @@ namespace Ralvavel.Notes.UI.ViewModels
         /// list is rebuilt only when one of the tracked BLE strings actually changed, which avoids
         /// resetting the list on every poll.
         /// </summary>
-        public void RefreshFromLatestLocalId()
+        public void RefreshNearbyDevices()
         {
             // The previous values are snapshotted before any setter runs, so the change check
             // below compares old against new rather than new against new.
             string previousLocalUserId = LocalUserId;
-            string previousSecureSignal = SecureSignal;
-            string previousBestSecureDeviceId = BestSecureDeviceId;
-            string previousBestSecureSignal = BestSecureSignal;
-            string previousBestSecureAddress = BestSecureAddress;
-            string previousBestSecureTimeFirstSeen = BestSecureTimeFirstSeen;
-            string previousBestSecureTimeLastSeen = BestSecureTimeLastSeen;
-            string previousBestSecureChannel = BestSecureChannel;
-            string previousBestSecureSecurity = BestSecureSecurity;
-            string previousBestSecureDetectedCoordinates = BestSecureDetectedCoordinates;
-            string previousBestSecureRawPayload = BestSecureRawPayload;
+            string previousLocalSignal = LocalSignal;
+            string previousBestDeviceId = BestDeviceId;
+            string previousBestDeviceSignal = BestDeviceSignal;
+            string previousBestDeviceAddress = BestDeviceAddress;
+            string previousBestDeviceTimeFirstSeen = BestDeviceTimeFirstSeen;
+            string previousBestDeviceTimeLastSeen = BestDeviceTimeLastSeen;
+            string previousBestDeviceChannel = BestDeviceChannel;
+            string previousBestDeviceSecurity = BestDeviceSecurity;
+            string previousBestDeviceDetectedCoordinates = BestDeviceDetectedCoordinates;
+            string previousBestDeviceRawPayload = BestDeviceRawPayload;
 
             string newLocalUserId = _bleSignalService.GetLocalDeviceId() ?? "Unknown";
             LocalUserId = newLocalUserId;
-            SecureSignal = _bleSignalService.GetLocalSignalStrength();
+            LocalSignal = _bleSignalService.GetLocalSignalStrength();
 
-            BleObservedDevice? latestSecureDevice = _bleSignalService.GetLatestObservedDevice();
+            BleObservedDevice? latestDevice = _bleSignalService.GetLatestObservedDevice();
             // With no latest device, every field is reset to its initial default. A device that
             // disappears is then reported as a change, and the list is cleared.
-            if (latestSecureDevice is not null)
+            if (latestDevice is not null)
             {
-                BestSecureDeviceId = latestSecureDevice.DeviceId;
-                BestSecureSignal = latestSecureDevice.SignalStrengthLabel;
-                BestSecureAddress = latestSecureDevice.Address ?? "--";
+                BestDeviceId = latestDevice.DeviceId;
+                BestDeviceSignal = latestDevice.SignalStrengthLabel;
+                BestDeviceAddress = latestDevice.Address ?? "--";
                 // The "g" format is the general short date/time in the current culture, for
                 // example 3/14/2024 9:05 AM in en-US.
-                BestSecureTimeFirstSeen = latestSecureDevice.TimeFirstSeen?.ToString("g") ?? "--";
-                BestSecureTimeLastSeen = latestSecureDevice.TimeLastSeen?.ToString("g") ?? "--";
-                BestSecureChannel = latestSecureDevice.Channel ?? "--";
-                BestSecureSecurity = latestSecureDevice.SecurityType ?? "--";
-                BestSecureDetectedCoordinates = latestSecureDevice.DetectedCoordinates ?? "--";
-                BestSecureRawPayload = latestSecureDevice.RawPayload ?? "--";
+                BestDeviceTimeFirstSeen = latestDevice.TimeFirstSeen?.ToString("g") ?? "--";
+                BestDeviceTimeLastSeen = latestDevice.TimeLastSeen?.ToString("g") ?? "--";
+                BestDeviceChannel = latestDevice.Channel ?? "--";
+                BestDeviceSecurity = latestDevice.SecurityType ?? "--";
+                BestDeviceDetectedCoordinates = latestDevice.DetectedCoordinates ?? "--";
+                BestDeviceRawPayload = latestDevice.RawPayload ?? "--";
             }
             else
             {
-                BestSecureDeviceId = "None";
-                BestSecureSignal = "Unknown";
-                BestSecureAddress = "--";
-                BestSecureTimeFirstSeen = "--";
-                BestSecureTimeLastSeen = "--";
-                BestSecureChannel = "--";
-                BestSecureSecurity = "--";
-                BestSecureDetectedCoordinates = "--";
-                BestSecureRawPayload = "--";
+                BestDeviceId = "None";
+                BestDeviceSignal = "Unknown";
+                BestDeviceAddress = "--";
+                BestDeviceTimeFirstSeen = "--";
+                BestDeviceTimeLastSeen = "--";
+                BestDeviceChannel = "--";
+                BestDeviceSecurity = "--";
+                BestDeviceDetectedCoordinates = "--";
+                BestDeviceRawPayload = "--";
             }
 
             // Chat fields are not part of signalChanged, so a chat-only change never rebuilds the
@@ -452,29 +451,29 @@ namespace Ralvavel.Notes.UI.ViewModels
             // change. Selection matching elsewhere in this class ignores case.
             bool signalChanged =
                 !string.Equals(previousLocalUserId, newLocalUserId, StringComparison.Ordinal) ||
-                !string.Equals(previousSecureSignal, SecureSignal, StringComparison.Ordinal) ||
-                !string.Equals(previousBestSecureDeviceId, BestSecureDeviceId, StringComparison.Ordinal) ||
-                !string.Equals(previousBestSecureSignal, BestSecureSignal, StringComparison.Ordinal) ||
-                !string.Equals(previousBestSecureAddress, BestSecureAddress, StringComparison.Ordinal) ||
-                !string.Equals(previousBestSecureTimeFirstSeen, BestSecureTimeFirstSeen, StringComparison.Ordinal) ||
-                !string.Equals(previousBestSecureTimeLastSeen, BestSecureTimeLastSeen, StringComparison.Ordinal) ||
-                !string.Equals(previousBestSecureChannel, BestSecureChannel, StringComparison.Ordinal) ||
-                !string.Equals(previousBestSecureSecurity, BestSecureSecurity, StringComparison.Ordinal) ||
-                !string.Equals(previousBestSecureDetectedCoordinates, BestSecureDetectedCoordinates, StringComparison.Ordinal) ||
-                !string.Equals(previousBestSecureRawPayload, BestSecureRawPayload, StringComparison.Ordinal);
+                !string.Equals(previousLocalSignal, LocalSignal, StringComparison.Ordinal) ||
+                !string.Equals(previousBestDeviceId, BestDeviceId, StringComparison.Ordinal) ||
+                !string.Equals(previousBestDeviceSignal, BestDeviceSignal, StringComparison.Ordinal) ||
+                !string.Equals(previousBestDeviceAddress, BestDeviceAddress, StringComparison.Ordinal) ||
+                !string.Equals(previousBestDeviceTimeFirstSeen, BestDeviceTimeFirstSeen, StringComparison.Ordinal) ||
+                !string.Equals(previousBestDeviceTimeLastSeen, BestDeviceTimeLastSeen, StringComparison.Ordinal) ||
+                !string.Equals(previousBestDeviceChannel, BestDeviceChannel, StringComparison.Ordinal) ||
+                !string.Equals(previousBestDeviceSecurity, BestDeviceSecurity, StringComparison.Ordinal) ||
+                !string.Equals(previousBestDeviceDetectedCoordinates, BestDeviceDetectedCoordinates, StringComparison.Ordinal) ||
+                !string.Equals(previousBestDeviceRawPayload, BestDeviceRawPayload, StringComparison.Ordinal);
 
-            SignalSummary = $"Current signal: {SecureSignal}";
-            StrongestSummary = $"Strongest signal: {BestSecureSignal}";
-            FirstSeenSummary = $"First seen: {BestSecureTimeFirstSeen}";
-            LastSeenSummary = $"Last seen: {BestSecureTimeLastSeen}";
-            ChannelSummary = $"Channel: {BestSecureChannel}";
-            SecuritySummary = $"Security: {BestSecureSecurity}";
-            SharedCoordinatesSummary = $"Shared coordinates: {BestSecureDetectedCoordinates}";
+            SignalSummary = $"Current signal: {LocalSignal}";
+            StrongestSummary = $"Strongest signal: {BestDeviceSignal}";
+            FirstSeenSummary = $"First seen: {BestDeviceTimeFirstSeen}";
+            LastSeenSummary = $"Last seen: {BestDeviceTimeLastSeen}";
+            ChannelSummary = $"Channel: {BestDeviceChannel}";
+            SecuritySummary = $"Security: {BestDeviceSecurity}";
+            SharedCoordinatesSummary = $"Shared coordinates: {BestDeviceDetectedCoordinates}";
 
             if (signalChanged)
             {
                 SynchronizeObservedDevices(
-                    latestSecureDevice,
+                    latestDevice,
                     SignalSummary,
                     StrongestSummary,
                     FirstSeenSummary,
@@ -498,7 +497,7 @@ namespace Ralvavel.Notes.UI.ViewModels
                     ));
                 }
 
-                if (latestSecureDevice is not null)
+                if (latestDevice is not null)
                 {
                     // This only fills an empty selection and never replaces an existing one, even
                     // if that marker is no longer in the list.

@@ -7,13 +7,13 @@ public sealed class SyncedDeviceDisplayItem
 {
     public string DeviceName { get; init; } = string.Empty;
 
-    public string DataFolder { get; init; } = string.Empty;
+    public string Platform { get; init; } = string.Empty;
 
     public bool IsFromThisDevice { get; init; }
 
     public DateTime DeviceFirstSeen { get; init; }
 
-    public DateTime DeviceUpdatedAt { get; init; }
+    public DateTime DeviceLastSeen { get; init; }
 
     public string DeviceIpAddress { get; init; } = string.Empty;
 

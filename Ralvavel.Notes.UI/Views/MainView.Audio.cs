@@ -604,7 +604,7 @@ namespace Ralvavel.Notes.UI.Views
             if (ViewModel is null)
                 return;
 
-            var normalized = NormalizeSpeechToTextText(recognizedText);
+            var normalized = NormalizeWhitespace(recognizedText);
             if (string.IsNullOrWhiteSpace(normalized))
                 return;
 
@@ -624,7 +624,7 @@ namespace Ralvavel.Notes.UI.Views
                 : ViewModel.SpeechToTextTranscript.TrimEnd() + Environment.NewLine + recognizedText.Trim();
         }
 
-        private static string NormalizeSpeechToTextText(string value)
+        private static string NormalizeWhitespace(string value)
         {
             // Runs of spaces, tabs and line breaks collapse to single spaces. For example, "
             // Hi\r\n  there\t" becomes "Hi there". Text made only of whitespace becomes empty, and
@@ -807,7 +807,7 @@ namespace Ralvavel.Notes.UI.Views
 
                 var decoded = _audioTools.DecodeMorseFromAudio(capture.OutputPath);
                 ViewModel.MorseCodeStatus = decoded.Message;
-                var normalized = NormalizeSpeechToTextText(decoded.DecodedText);
+                var normalized = NormalizeWhitespace(decoded.DecodedText);
                 if (!decoded.IsSuccess || string.IsNullOrWhiteSpace(normalized) ||
                     string.Equals(normalized, _lastMorseCodeNormalized, StringComparison.OrdinalIgnoreCase))
                     return;

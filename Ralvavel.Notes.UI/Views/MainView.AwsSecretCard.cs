@@ -19,7 +19,7 @@ public partial class MainView : UserControl
     /// The property names are plain strings, so renaming a view-model property blanks its line with
     /// no compile error.
     /// </summary>
-    private static Border CreateProfileCard()
+    private static Border BuildAwsSecretCard()
     {
         var panel = new StackPanel { Spacing = 4 };
 

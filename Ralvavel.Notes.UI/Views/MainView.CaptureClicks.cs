@@ -15,12 +15,12 @@ public partial class MainView : UserControl
     /// Event handlers must return void, so async void is used here; an exception from the awaited
     /// call is raised on the UI context rather than returned.
     /// </summary>
-    private async void OnRefreshAudioPreviewClick(object? sender, RoutedEventArgs e)
+    private async void OnRefreshMicrophonePreviewClick(object? sender, RoutedEventArgs e)
     {
         await RefreshAudioPreviewAsync(AudioCaptureKind.Microphone);
     }
 
-    private async void OnRefreshEnhancedAudioPreviewClick(object? sender, RoutedEventArgs e)
+    private async void OnRefreshSystemAudioPreviewClick(object? sender, RoutedEventArgs e)
     {
         await RefreshAudioPreviewAsync(AudioCaptureKind.SystemAudio);
     }
@@ -35,12 +35,12 @@ public partial class MainView : UserControl
         await RefreshSpeechToTextAsync();
     }
 
-    private async void OnCaptureCameraPhotoClick(object? sender, RoutedEventArgs e)
+    private async void OnRefreshCameraPreviewClick(object? sender, RoutedEventArgs e)
     {
         await RefreshCameraPreviewAsync();
     }
 
-    private async void OnCaptureVideoClipClick(object? sender, RoutedEventArgs e)
+    private async void OnRefreshVideoPreviewClick(object? sender, RoutedEventArgs e)
     {
         await RefreshVideoPreviewAsync();
     }

@@ -120,8 +120,8 @@ private void SetTextToolsOutput(string value)
 
 /// <summary>
 /// Tries the invariant culture first, so "1.5" always parses the same way, then falls back to the
-/// user's culture for input like "1,5". Note that under the invariant culture a comma is a group
-/// separator, so "1,5" parses as 15 before the fallback is reached.
+/// user's culture for input like "1,5". NumberStyles.Float allows no group separator, so "1,5"
+/// fails under the invariant culture and reaches the fallback.
 /// </summary>
 private static bool TryParseImageEditorNumber(string? value, out double parsedValue)
 {
@@ -217,8 +217,7 @@ private string GetSelectedImageToolModeLabel()
 
 private string GetSelectedImageToolStatusMessage()
 {
-    var selectedToolMode = GetSelectedImageToolMode();
-    return selectedToolMode switch
+    return GetSelectedImageToolMode() switch
     {
         UiImageEditorToolMode.Select => "Image tool: Select / Move. Click an annotation to move it.",
         UiImageEditorToolMode.Rectangle => "Image tool: Rectangle. Drag to place a rectangle.",
@@ -242,9 +241,8 @@ private string BuildDefaultTextSavePath(string sourcePath, TextFormatKind format
     var extension = _textTools.GetDefaultExtension(formatKind);
     if (string.IsNullOrWhiteSpace(sourcePath))
     {
-        var fallbackDirectory = Environment.CurrentDirectory;
         return Path.Combine(
-            fallbackDirectory,
+            Environment.CurrentDirectory,
             $"ralvavel-text-{DateTime.Now:yyyyMMdd-HHmmss}{extension}");
     }
 
@@ -274,12 +272,11 @@ private string NormalizeTextSavePath(string path, TextFormatKind formatKind)
     return fullPath + _textTools.GetDefaultExtension(formatKind);
 }
 
-private static string BuildDefaultSavePath(string sourcePath)
+private static string BuildDefaultImageSavePath(string sourcePath)
 {
     if (string.IsNullOrWhiteSpace(sourcePath))
     {
-        var fallbackDirectory = Environment.CurrentDirectory;
-        return Path.Combine(fallbackDirectory, $"ralvavel-image-{DateTime.Now:yyyyMMdd-HHmmss}.png");
+        return Path.Combine(Environment.CurrentDirectory, $"ralvavel-image-{DateTime.Now:yyyyMMdd-HHmmss}.png");
     }
 
     var fullPath = Path.GetFullPath(sourcePath.Trim());
@@ -292,11 +289,11 @@ private static string BuildDefaultSavePath(string sourcePath)
 /// Unlike the text version, this always forces ".png", replacing any extension the user typed. For
 /// example, out.jpg becomes out.png.
 /// </summary>
-private static string NormalizeSavePath(string path)
+private static string NormalizeImageSavePath(string path)
 {
     if (string.IsNullOrWhiteSpace(path))
     {
-        return BuildDefaultSavePath(string.Empty);
+        return BuildDefaultImageSavePath(string.Empty);
     }
 
     return Path.ChangeExtension(Path.GetFullPath(path.Trim()), ".png");
@@ -733,11 +730,9 @@ private void UpdateGeoTimeZoneIndicator(GeoCoordinate? coordinate = null)
         ? EstimateTimeZoneOffsetHours(location.Longitude)
         : NormalizeTimeZoneOffsetHours((int)Math.Round(TimeZoneInfo.Local.GetUtcOffset(DateTimeOffset.Now).TotalHours));
 
-    string sourceText = coordinate is { } point
+    GeoTimeZoneSourceText.Text = coordinate is { } point
         ? $"Using an estimated time zone for Location A based on longitude {point.Longitude:F3}."
         : $"Using this device's local time zone: {TimeZoneInfo.Local.DisplayName}.";
-
-    GeoTimeZoneSourceText.Text = sourceText;
     // Each neighbour offset is normalized on its own, so near the +14/-12 edges the ladder wraps
     // instead of showing impossible offsets.
     GeoTimeZoneMinusTwoText.Text = BuildGeoTimeZoneLine("2 zones behind", NormalizeTimeZoneOffsetHours(baseOffsetHours - 2), nowUtc);
@@ -758,7 +753,7 @@ private static string BuildGeoTimeZoneLine(string label, int offsetHours, DateTi
 private static int EstimateTimeZoneOffsetHours(double longitude)
 {
     // One hour per 15 degrees of longitude, rounded away from zero at the midpoint. For example,
-    // longitude 22.5 gives 1.5, which rounds to 1 hour; -7.5 gives -0.5, which rounds to -1. This
+    // longitude 22.5 gives 1.5, which rounds to 2 hours; -7.5 gives -0.5, which rounds to -1. This
     // is a nominal solar offset and ignores real zone borders and daylight saving.
     var roundedHours = (int)Math.Round(longitude / 15d, MidpointRounding.AwayFromZero);
     return NormalizeTimeZoneOffsetHours(roundedHours);

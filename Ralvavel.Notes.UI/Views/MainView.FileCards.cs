@@ -16,10 +16,10 @@ namespace Ralvavel.Notes.UI.Views
         private partial class CardTemplates
         {
             /// <summary>
-            /// Builds one entry card: description, status and a file-report line stacked with 3
+            /// Builds one file-monitor log card: event type, time and a details line stacked with 3
             /// units between them.
             /// </summary>
-            public static object Build_6(IServiceProvider serviceProvider)
+            public static object BuildFileMonitorLogCard(IServiceProvider serviceProvider)
             {
                 var border = new Border
                 {
@@ -32,22 +32,22 @@ namespace Ralvavel.Notes.UI.Views
                 var panel = new StackPanel { Spacing = 3.0 };
                 border.Child = panel;
 
-                var descriptionText = new TextBlock { FontWeight = FontWeight.SemiBold };
-                panel.Children.Add(descriptionText);
-                descriptionText.Bind(TextBlock.TextProperty, new Binding("EventType"));
+                var eventTypeText = new TextBlock { FontWeight = FontWeight.SemiBold };
+                panel.Children.Add(eventTypeText);
+                eventTypeText.Bind(TextBlock.TextProperty, new Binding("EventType"));
 
-                var statusText = new TextBlock { Opacity = 0.68 };
-                panel.Children.Add(statusText);
-                statusText.Bind(TextBlock.TextProperty, new Binding("TimestampText"));
+                var timestampText = new TextBlock { Opacity = 0.68 };
+                panel.Children.Add(timestampText);
+                timestampText.Bind(TextBlock.TextProperty, new Binding("TimestampText"));
 
-                // Wrapping lets a long report grow the card taller rather than being cut off.
-                var filesReportText = new TextBlock
+                // Wrapping lets long details grow the card taller rather than being cut off.
+                var detailsText = new TextBlock
                 {
                     Opacity = 0.55,
                     TextWrapping = TextWrapping.Wrap
                 };
-                panel.Children.Add(filesReportText);
-                filesReportText.Bind(TextBlock.TextProperty, new Binding("DetailsText"));
+                panel.Children.Add(detailsText);
+                detailsText.Bind(TextBlock.TextProperty, new Binding("DetailsText"));
 
                 return border;
             }
@@ -56,7 +56,7 @@ namespace Ralvavel.Notes.UI.Views
             /// Builds one clickable file-browser row; the returned border is the template root, so
             /// the pointer handler and the four-column grid live on it.
             /// </summary>
-            public static object Build_7(IServiceProvider serviceProvider)
+            public static object BuildFileBrowserEntryRow(IServiceProvider serviceProvider)
             {
                 var border = new Border
                 {

@@ -11,7 +11,7 @@ namespace Ralvavel.Notes.UI.Views
     {
         private partial class CardTemplates
         {
-            public static object Build_12(IServiceProvider serviceProvider)
+            public static object BuildFoxHuntReadingCard(IServiceProvider serviceProvider)
             {
                 var border = new Border
                 {
@@ -25,7 +25,7 @@ namespace Ralvavel.Notes.UI.Views
                 border.Child = panel;
 
                 var heading = new TextBlock { FontWeight = FontWeight.SemiBold };
-                heading.Bind(TextBlock.TextProperty, new Binding("CapturedUtc") { StringFormat = "Reading: {0:g}" });
+                heading.Bind(TextBlock.TextProperty, new Binding("CapturedAt") { StringFormat = "Reading: {0:g}" });
                 panel.Children.Add(heading);
 
                 var firstDetail = new TextBlock { Opacity = 0.72 };
@@ -39,7 +39,7 @@ namespace Ralvavel.Notes.UI.Views
                 return border;
             }
 
-            public static object Build_13(IServiceProvider serviceProvider)
+            public static object BuildPortScanFindingCard(IServiceProvider serviceProvider)
             {
                 var border = new Border
                 {

@@ -12,7 +12,7 @@ public partial class MainView : UserControl
 {
     private partial class CardTemplates
     {
-        public static object Build_11(IServiceProvider serviceProvider)
+        public static object BuildFoxHuntTargetCard(IServiceProvider serviceProvider)
         {
             var card = new Border
             {
@@ -45,7 +45,7 @@ public partial class MainView : UserControl
                     text.TextWrapping = TextWrapping.Wrap;
                 });
             // The "g" format gives a short date and time in the current culture.
-            AddBoundText(details, nameof(FoxHuntTargetDisplayItem.LastSeenUtc),
+            AddBoundText(details, nameof(FoxHuntTargetDisplayItem.LastSeen),
                 text => text.Opacity = 0.55, "Last seen: {0:g}");
 
             return card;

@@ -50,8 +50,8 @@ public partial class MainView : UserControl
     private async void OnImageSave(object? sender, RoutedEventArgs e)
     {
         var savePath = string.IsNullOrWhiteSpace(ImageSavePathTextBox.Text)
-            ? BuildDefaultSavePath(ImageOpenPathTextBox.Text ?? string.Empty)
-            : NormalizeSavePath(ImageSavePathTextBox.Text);
+            ? BuildDefaultImageSavePath(ImageOpenPathTextBox.Text ?? string.Empty)
+            : NormalizeImageSavePath(ImageSavePathTextBox.Text);
         ImageSavePathTextBox.Text = savePath;
         UpdateImageToolStatus(await ImageEditorSurface.SaveImageAsync(savePath));
     }

@@ -29,7 +29,7 @@ namespace Ralvavel.Notes.UI.Views
         /// <summary>
         /// How far the preview dims at the bottom of a long document.
         /// </summary>
-        private const double DarkestPreviewLevel = 0.35;
+        private const double MaxPreviewDimming = 0.35;
 
         private double PreviewLightLevel
         {
@@ -46,8 +46,8 @@ namespace Ralvavel.Notes.UI.Views
             AddHandler(KeyDownEvent, OnGlobalKeyDown, RoutingStrategies.Tunnel);
             AttachedToVisualTree += OnViewAttached;
 
-            // Add Windows keyboard shortcuts
-            KeyDown += OnKeyDown;
+            // The tagged-notes editor's Ctrl+E, Ctrl+S and Ctrl+N shortcuts.
+            KeyDown += OnNotesEditorKeyDown;
 
             SetCardTemplates();
         }
@@ -134,12 +134,12 @@ namespace Ralvavel.Notes.UI.Views
             }
 
             // Clamps the offset to 0..maxScroll so the level stays between 1 and 1 -
-            // DarkestPreviewLevel.
+            // MaxPreviewDimming.
             var y = Math.Max(0, Math.Min(maxScroll, PreviewViewer.Offset.Y));
             // The light level falls in step with scroll progress. With maxScroll 1000 and y 250,
-            // the level is 1 - 0.25 * DarkestPreviewLevel. At the bottom it is 1 -
-            // DarkestPreviewLevel.
-            PreviewLightLevel = 1 - ((y / maxScroll) * DarkestPreviewLevel);
+            // the level is 1 - 0.25 * MaxPreviewDimming. At the bottom it is 1 -
+            // MaxPreviewDimming.
+            PreviewLightLevel = 1 - ((y / maxScroll) * MaxPreviewDimming);
         }
 
         private void OnGlobalKeyDown(object? sender, KeyEventArgs e)
@@ -263,7 +263,7 @@ namespace Ralvavel.Notes.UI.Views
         /// Binds to a shared file's FileName, SizeBytes and UpdatedUtc. For example, 12345
         /// shows as "12,345 bytes" under a culture that uses comma separators.
         /// </summary>
-        private static Control BuildFileDetailsCard()
+        private static Control BuildSharedFileCard()
         {
             var panel = new StackPanel { Spacing = 4 };
 

@@ -16,7 +16,7 @@ public partial class MainView : UserControl
     /// on whatever DataContext the card inherits, so a renamed property leaves that line blank
     /// without error.
     /// </summary>
-    private static Border BuildEntryCard()
+    private static Border BuildNetworkChatMessageCard()
     {
         var card = new Border
         {

@@ -25,23 +25,23 @@ public partial class MainView : UserControl
 
     private void SetCardTemplates()
     {
-        SelectedNoteCard.ContentTemplate = new FuncDataTemplate<object>((_, _) => (Control)CardTemplates.Build_4(null!));
+        SelectedNoteCard.ContentTemplate = new FuncDataTemplate<object>((_, _) => (Control)CardTemplates.BuildSelectedNoteCard(null!));
         NotesList.ItemTemplate = new FuncDataTemplate<Note>((_, _) => BuildNoteCard());
-        SharedFilesList.ItemTemplate = new FuncDataTemplate<SharedFileItem>((_, _) => BuildFileDetailsCard());
-        SyncedDevicesList.ItemTemplate = new FuncDataTemplate<SyncedDeviceDisplayItem>((_, _) => (Control)CardTemplates.Build_5(null!));
-        WifiAccessPointsList.ItemTemplate = new FuncDataTemplate<WifiAccessPointDisplayItem>((_, _) => BuildObservedDeviceCard());
-        FoxHuntTargetsList.ItemTemplate = new FuncDataTemplate<FoxHuntTargetDisplayItem>((_, _) => (Control)CardTemplates.Build_11(null!));
-        FoxHuntReadingsList.ItemTemplate = new FuncDataTemplate<FoxHuntReadingDisplayItem>((_, _) => (Control)CardTemplates.Build_12(null!));
-        NetworkChatMessagesList.ItemTemplate = new FuncDataTemplate<NetworkChatMessageDisplayItem>((_, _) => BuildEntryCard());
-        PortScanFindingsList.ItemTemplate = new FuncDataTemplate<PortScanFindingDisplayItem>((_, _) => (Control)CardTemplates.Build_13(null!));
-        AwsSecretProfileSelectionsList.ItemTemplate = OptionTemplate;
-        AwsSecretRegionSelectionsList.ItemTemplate = SecondaryOptionTemplate;
-        AwsSecretEntriesList.ItemTemplate = new FuncDataTemplate<AwsSecretSummary>((_, _) => CreateProfileCard());
+        SharedFilesList.ItemTemplate = new FuncDataTemplate<SharedFileItem>((_, _) => BuildSharedFileCard());
+        SyncedDevicesList.ItemTemplate = new FuncDataTemplate<SyncedDeviceDisplayItem>((_, _) => (Control)CardTemplates.BuildSyncedDeviceCard(null!));
+        WifiAccessPointsList.ItemTemplate = new FuncDataTemplate<WifiAccessPointDisplayItem>((_, _) => BuildWifiAccessPointCard());
+        FoxHuntTargetsList.ItemTemplate = new FuncDataTemplate<FoxHuntTargetDisplayItem>((_, _) => (Control)CardTemplates.BuildFoxHuntTargetCard(null!));
+        FoxHuntReadingsList.ItemTemplate = new FuncDataTemplate<FoxHuntReadingDisplayItem>((_, _) => (Control)CardTemplates.BuildFoxHuntReadingCard(null!));
+        NetworkChatMessagesList.ItemTemplate = new FuncDataTemplate<NetworkChatMessageDisplayItem>((_, _) => BuildNetworkChatMessageCard());
+        PortScanFindingsList.ItemTemplate = new FuncDataTemplate<PortScanFindingDisplayItem>((_, _) => (Control)CardTemplates.BuildPortScanFindingCard(null!));
+        AwsSecretProfileSelectionsList.ItemTemplate = AwsProfileOptionTemplate;
+        AwsSecretRegionSelectionsList.ItemTemplate = AwsRegionOptionTemplate;
+        AwsSecretEntriesList.ItemTemplate = new FuncDataTemplate<AwsSecretSummary>((_, _) => BuildAwsSecretCard());
         StandupsList.ItemTemplate = new FuncDataTemplate<StandupEntry>((_, _) => BuildStandupCard());
-        FileMonitorLogList.ItemTemplate = new FuncDataTemplate<FileMonitorLogEntryDisplayItem>((_, _) => (Control)CardTemplates.Build_6(null!));
-        FileBrowserEntriesList.ItemTemplate = new FuncDataTemplate<FileBrowserEntryDisplayItem>((_, _) => (Control)CardTemplates.Build_7(null!));
+        FileMonitorLogList.ItemTemplate = new FuncDataTemplate<FileMonitorLogEntryDisplayItem>((_, _) => (Control)CardTemplates.BuildFileMonitorLogCard(null!));
+        FileBrowserEntriesList.ItemTemplate = new FuncDataTemplate<FileBrowserEntryDisplayItem>((_, _) => (Control)CardTemplates.BuildFileBrowserEntryRow(null!));
         DataContextChanged += OnMainViewDataContextChanged;
-        _nearbyDevicesTimer.Tick += (_, _) => ViewModel?.RefreshFromLatestLocalId();
+        _nearbyDevicesTimer.Tick += (_, _) => ViewModel?.RefreshNearbyDevices();
         // The editor lives in the tab template, so its text changes are caught as they bubble up.
         AddHandler(TextBox.TextChangedEvent, (sender, e) =>
         {
@@ -217,9 +217,9 @@ public partial class MainView : UserControl
         column.Width = new GridLength(Math.Clamp(column.ActualWidth - e.Vector.X, 220, 640));
     }
 
-    private void OnLeftResizeDragStarted(object? sender, VectorEventArgs e) => SetResizing(sender, true);
+    private void OnEditorNotesResizeDragStarted(object? sender, VectorEventArgs e) => SetResizing(sender, true);
 
-    private void OnLeftResizeDragCompleted(object? sender, VectorEventArgs e) => SetResizing(sender, false);
+    private void OnEditorNotesResizeDragCompleted(object? sender, VectorEventArgs e) => SetResizing(sender, false);
 
     private void OnRightResizeDragStarted(object? sender, VectorEventArgs e) => SetResizing(sender, true);
 

@@ -11,7 +11,7 @@ namespace Ralvavel.Notes.UI.Views
     {
         private partial class CardTemplates
         {
-            public static object Build_4(IServiceProvider serviceProvider)
+            public static object BuildSelectedNoteCard(IServiceProvider serviceProvider)
             {
                 return new Border()
                 {

@@ -20,7 +20,7 @@ namespace Ralvavel.Notes.UI.Views {
         
         private partial class CardTemplates {
             
-            public static object Build_5(IServiceProvider serviceProvider) {
+            public static object BuildSyncedDeviceCard(IServiceProvider serviceProvider) {
                     var card = new global::Avalonia.Controls.Border();
                     card.Padding = new global::Avalonia.Thickness(16, 16, 16, 16);
                     card.Margin = new global::Avalonia.Thickness(0, 0, 0, 12);
@@ -46,7 +46,7 @@ namespace Ralvavel.Notes.UI.Views {
                                             },
                                             new global::Avalonia.Controls.TextBlock() {
                                                 Opacity = 0.65,
-                                                [!global::Avalonia.Controls.TextBlock.TextProperty] = new global::Avalonia.Data.Binding("DataFolder"),
+                                                [!global::Avalonia.Controls.TextBlock.TextProperty] = new global::Avalonia.Data.Binding("Platform"),
                                             },
                                         }
                                     },
@@ -84,7 +84,7 @@ namespace Ralvavel.Notes.UI.Views {
                                             },
                                             new global::Avalonia.Controls.TextBlock() {
                                                 Opacity = 0.75,
-                                                [!global::Avalonia.Controls.TextBlock.TextProperty] = new global::Avalonia.Data.Binding("DeviceUpdatedAt") { StringFormat = "Last seen: {0:g}" },
+                                                [!global::Avalonia.Controls.TextBlock.TextProperty] = new global::Avalonia.Data.Binding("DeviceLastSeen") { StringFormat = "Last seen: {0:g}" },
                                             },
                                         }
                                     },

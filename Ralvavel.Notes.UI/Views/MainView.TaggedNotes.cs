@@ -25,11 +25,11 @@ public partial class MainView : UserControl
     private MemoryStream? _imageAttachmentStream;
     private bool _isEditMode = false;
     private Note? _currentNote;
-    private ObservableCollection<string> totalTags = new();
+    private ObservableCollection<string> _listedTags = new();
 
     // Option rows: a check box with a bold caption and a dimmed, wrapping description
-    private static readonly FuncDataTemplate<object> OptionTemplate = new((_, _) => BuildOptionCheckBox());
-    private static readonly FuncDataTemplate<object> SecondaryOptionTemplate = new((_, _) => BuildOptionCheckBox());
+    private static readonly FuncDataTemplate<object> AwsProfileOptionTemplate = new((_, _) => BuildOptionCheckBox());
+    private static readonly FuncDataTemplate<object> AwsRegionOptionTemplate = new((_, _) => BuildOptionCheckBox());
 
     private static Control BuildOptionCheckBox()
     {
@@ -78,9 +78,9 @@ public partial class MainView : UserControl
 
     private async Task RefreshNotesList(string? filter = null)
     {
-        // totalTags records which tags already have a row in tagListBox, so both are cleared
+        // _listedTags records which tags already have a row in tagListBox, so both are cleared
         // together; otherwise the rebuilt side list would skip tags.
-        totalTags.Clear();
+        _listedTags.Clear();
         tagListBox.Items.Clear();
         notesListBox.Items.Clear();
 
@@ -113,8 +113,8 @@ public partial class MainView : UserControl
             // The side list holds only tags of notes that passed the filter, in first-seen order
             // over the title-sorted notes. Notes A [x, y] and B [y, z] give x, y, z.
             n.Tags?.ForEach(t => {
-                if (!(totalTags.Contains(t))) {
-                    totalTags.Add(t);
+                if (!(_listedTags.Contains(t))) {
+                    _listedTags.Add(t);
                     tagListBox.Items.Add(new ListBoxItem {
                         Content = t,
                         Tag = t,
@@ -130,7 +130,7 @@ public partial class MainView : UserControl
     {
         // Returns when the selection becomes empty or is not a note row.
         if (notesListBox.SelectedItem is not ListBoxItem { Tag: string fileName }) return;
-        await ToggleEditMode(false);
+        await SetEditModeAsync(false);
         await LoadNote(fileName);
     }
 
@@ -145,7 +145,7 @@ public partial class MainView : UserControl
         contentBox.Text = note.Body;
         encryptNoteCheckBox.IsChecked = note.KeepEncrypted;
         _currentNote = note;
-        EvaluateUserMutable(note);
+        UpdateEncryptCheckBoxCaption(note);
         LoadImageIfPresent(note);
     }
 
@@ -173,7 +173,7 @@ public partial class MainView : UserControl
             selected.Content = nameBox.Text;
     }
 
-    private void EvaluateUserMutable(Note note) {
+    private void UpdateEncryptCheckBoxCaption(Note note) {
         if (!note.UserMutable) {
             encryptNoteCheckBox.Content = new StackPanel {
                 Spacing = 2,
@@ -218,7 +218,7 @@ public partial class MainView : UserControl
     /// Entering edit mode unlocks the fields unless the note is read-only; leaving it saves the
     /// fields as the current note (or as a new one) and refreshes the lists.
     /// </summary>
-    private async Task ToggleEditMode(bool editMode)
+    private async Task SetEditModeAsync(bool editMode)
     {
         if (editMode)
         {
@@ -249,7 +249,7 @@ public partial class MainView : UserControl
 
         await _storage!.SaveNoteAsync(note);
         _currentNote = note;
-        EvaluateUserMutable(note);
+        UpdateEncryptCheckBoxCaption(note);
         // The lists are rebuilt with nothing selected; clearing a list that has a selection fails.
         notesListBox.SelectedItem = null;
         await RefreshNotesList();
@@ -299,19 +299,19 @@ public partial class MainView : UserControl
 
     private async void OnNewTaggedNote(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
-        await ToggleEditMode(false);
+        await SetEditModeAsync(false);
         ClearSelection();
-        await ToggleEditMode(true);
+        await SetEditModeAsync(true);
     }
 
-    private async void OnEditTaggedNote(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => await ToggleEditMode(true);
+    private async void OnEditTaggedNote(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => await SetEditModeAsync(true);
 
-    private async void OnSaveTaggedNote(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => await ToggleEditMode(false);
+    private async void OnSaveTaggedNote(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => await SetEditModeAsync(false);
 
     /// <summary>
     /// The editor's shortcuts while its panel is open: Ctrl+E edit, Ctrl+S save, Ctrl+N new.
     /// </summary>
-    private void OnKeyDown(object? sender, KeyEventArgs e)
+    private void OnNotesEditorKeyDown(object? sender, KeyEventArgs e)
     {
         if (ViewModel?.IsNotesEditorWindowOpen != true || e.KeyModifiers != KeyModifiers.Control)
         {

@@ -15,7 +15,7 @@ namespace Ralvavel.Notes.UI.Views
         /// Builds the card template for one observed device. All text comes from bindings on the
         /// card's data context, so the bound object must expose the property names used below.
         /// </summary>
-        private static Control BuildObservedDeviceCard()
+        private static Control BuildWifiAccessPointCard()
         {
             var card = new Border
             {

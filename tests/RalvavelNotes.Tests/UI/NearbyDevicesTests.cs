@@ -40,20 +40,20 @@ public class NearbyDevicesTests
         var ble = new FakeBle { Latest = new BleObservedDevice { DeviceId = "tag-a", Name = "Tag", SignalStrengthLabel = "-60", Channel = "37", TimeLastSeen = DateTime.Now } };
         var viewModel = Create(ble, new FakeP2P());
 
-        viewModel.RefreshFromLatestLocalId();
+        viewModel.RefreshNearbyDevices();
         Assert.Equal("local-1", viewModel.LocalUserId);
-        Assert.Equal("tag-a", viewModel.BestSecureDeviceId);
+        Assert.Equal("tag-a", viewModel.BestDeviceId);
         Assert.Equal("Channel: 37", viewModel.ChannelSummary);
         var marker = Assert.Single(viewModel.DetectedMarkers);
         Assert.Same(marker, viewModel.SelectedDetectedMarker);
 
         ble.Latest.SignalStrengthLabel = "-50";
-        viewModel.RefreshFromLatestLocalId();
+        viewModel.RefreshNearbyDevices();
         Assert.Equal(marker.DeviceId, viewModel.SelectedDetectedMarker?.DeviceId);
 
         ble.Latest = null;
-        viewModel.RefreshFromLatestLocalId();
-        Assert.Equal("None", viewModel.BestSecureDeviceId);
+        viewModel.RefreshNearbyDevices();
+        Assert.Equal("None", viewModel.BestDeviceId);
         Assert.Empty(viewModel.ObservedDevices);
     }
 
